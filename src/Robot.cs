@@ -182,7 +182,7 @@ public class Robot : Mob
                     if (weapon != null)
                     {
                         // RPG shots are aimed at the current position with no lead.
-                        if (weapon.weaponId == Weapon.Id.RPG)
+                        if (weapon.weaponId == (int)WeaponId.GrenadeLauncher)
                         {
                             assumedPlayerVelocity = Vector3.zero;
                         }
@@ -573,7 +573,7 @@ public class Robot : Mob
         if (readWeapon)
         {
             // picks the right weapon
-            Weapon.Id id = (Weapon.Id)reader.ReadInt32();
+            WeaponId id = (WeaponId)reader.ReadInt32();
             Debug.Log((int)id);
             // The id indexes weaponTypes directly, so weapon ids and that array must stay in the
             // same order.

@@ -1,0 +1,308 @@
+// A plain stand-in for Unity's engine: renderers, materials, meshes, lights, cameras, particles, audio, animator, gizmos and the nav agent.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ReflectionProbeMode { Baked, Realtime, Custom }
+    public enum ReflectionProbeRefreshMode { OnAwake, EveryFrame, ViaScripting }
+    public enum ReflectionProbeTimeSlicingMode { AllFacesAtOnce, IndividualFaces, NoTimeSlicing }
+}
+
+namespace UnityEngine
+{
+    // Named values owned by one object: a clone (which shares the reference) makes its own on first use.
+    internal class Props : Dictionary<string, object>
+    {
+        public object owner;
+        public static Props Own(ref Props p, object owner, bool keep)
+        {
+            if (p != null && p.owner == owner) return p;
+            var n = new Props { owner = owner };
+            if (keep && p != null) foreach (var kv in p) n[kv.Key] = kv.Value;
+            return p = n;
+        }
+    }
+
+    public class Material : Object
+    {
+        internal Props props;
+        internal Renderer instanceOf;
+        public Material() { }
+        public Material(Material source) { name = source.name; props = source.props; if (props != null) Props.Own(ref props, this, true); }
+        Props P => Props.Own(ref props, this, true);
+        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+        public Color GetColor(string name) => P.TryGetValue(name, out var o) ? (o is Vector4 v ? new Color(v.x, v.y, v.z, v.w) : (Color)o) : Color.black;
+        public void SetColor(string name, Color c) => P[name] = c;
+        public Vector4 GetVector(string name) => P.TryGetValue(name, out var o) ? (o is Color c ? new Vector4(c.r, c.g, c.b, c.a) : (Vector4)o) : Vector4.zero;
+        public void SetVector(string name, Vector4 v) => P[name] = v;
+        public float GetFloat(string name) => P.TryGetValue(name, out var o) && o is float f ? f : 0f;
+        public void SetFloat(string name, float f) => P[name] = f;
+    }
+
+    public class Mesh : Object
+    {
+        Vector3[] _vertices = new Vector3[0];
+        public int[] triangles = new int[0];
+        public Vector2[] uv = new Vector2[0];
+        public Vector3[] normals = new Vector3[0];
+        public Vector4[] tangents = new Vector4[0];
+        public Bounds bounds;
+        public Vector3[] vertices { get => _vertices; set { _vertices = value ?? new Vector3[0]; RecalculateBounds(); } }
+        public void RecalculateBounds()
+        {
+            if (_vertices.Length == 0) { bounds = new Bounds(Vector3.zero, Vector3.zero); return; }
+            Vector3 min = _vertices[0], max = _vertices[0];
+            foreach (var v in _vertices)
+            {
+                min = new Vector3(MathF.Min(min.x, v.x), MathF.Min(min.y, v.y), MathF.Min(min.z, v.z));
+                max = new Vector3(MathF.Max(max.x, v.x), MathF.Max(max.y, v.y), MathF.Max(max.z, v.z));
+            }
+            bounds = new Bounds((min + max) * 0.5f, max - min);
+        }
+    }
+
+    public class MeshFilter : Component
+    {
+        public Mesh sharedMesh;
+        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
+    }
+
+    public class Renderer : Component
+    {
+        public bool enabled = true;
+        public Material[] sharedMaterials = new Material[0];
+        public Rendering.ShadowCastingMode shadowCastingMode = Rendering.ShadowCastingMode.On;
+        public Material sharedMaterial
+        {
+            get => sharedMaterials.Length > 0 ? sharedMaterials[0] : null;
+            set { if (sharedMaterials.Length == 0) sharedMaterials = new Material[1]; sharedMaterials[0] = value; }
+        }
+        // Like Unity: reading these gives this renderer its own copies of the shared materials, once.
+        public Material[] materials
+        {
+            get
+            {
+                for (int i = 0; i < sharedMaterials.Length; i++)
+                    if (sharedMaterials[i] != null && sharedMaterials[i].instanceOf != this)
+                        sharedMaterials[i] = new Material(sharedMaterials[i]) { instanceOf = this, name = sharedMaterials[i].name + " (Instance)" };
+                return sharedMaterials;
+            }
+            set => sharedMaterials = value ?? new Material[0];
+        }
+        public Material material
+        {
+            get { if (sharedMaterial == null) sharedMaterial = new Material { instanceOf = this }; return materials[0]; }
+            set => sharedMaterial = value;
+        }
+        internal virtual Bounds? LocalBounds() { var f = GetComponent<MeshFilter>(); return f != null && f.sharedMesh != null ? f.sharedMesh.bounds : (Bounds?)null; }
+        public Bounds bounds
+        {
+            get
+            {
+                Bounds? lb = LocalBounds();
+                if (lb == null) return new Bounds(transform.position, Vector3.zero);
+                Vector3 c = lb.Value.center, e = lb.Value.size * 0.5f, min = default, max = default;
+                for (int i = 0; i < 8; i++)
+                {
+                    Vector3 p = transform.TransformPoint(c + new Vector3((i & 1) != 0 ? e.x : -e.x, (i & 2) != 0 ? e.y : -e.y, (i & 4) != 0 ? e.z : -e.z));
+                    min = i == 0 ? p : new Vector3(MathF.Min(min.x, p.x), MathF.Min(min.y, p.y), MathF.Min(min.z, p.z));
+                    max = i == 0 ? p : new Vector3(MathF.Max(max.x, p.x), MathF.Max(max.y, p.y), MathF.Max(max.z, p.z));
+                }
+                return new Bounds((min + max) * 0.5f, max - min);
+            }
+        }
+    }
+
+    public class MeshRenderer : Renderer { }
+
+    public class SkinnedMeshRenderer : Renderer
+    {
+        public Transform[] bones = new Transform[0];
+        public Mesh sharedMesh;
+        public Bounds localBounds;
+        internal override Bounds? LocalBounds() => localBounds;
+        public void BakeMesh(Mesh m)
+        {
+            Mesh s = sharedMesh;
+            m.vertices = s == null ? new Vector3[0] : (Vector3[])s.vertices.Clone();
+            m.triangles = s == null ? new int[0] : (int[])s.triangles.Clone();
+            m.uv = s == null ? new Vector2[0] : (Vector2[])s.uv.Clone();
+            m.normals = s == null ? new Vector3[0] : (Vector3[])s.normals.Clone();
+        }
+    }
+
+    public class TrailRenderer : Renderer
+    {
+        public float time = 5f;
+        public void Clear() { }
+    }
+
+    public class TextMesh : Component { public string text = ""; }
+
+    public enum LightType { Spot, Directional, Point, Area }
+
+    public class Light : Behaviour
+    {
+        public Color color = Color.white;
+        public float range = 10f, intensity = 1f;
+        public LightType type = LightType.Point;
+    }
+
+    public class Camera : Behaviour
+    {
+        public float fieldOfView = 60f, nearClipPlane = 0.3f;
+        public Ray ViewportPointToRay(Vector3 p)
+        {
+            float tan = MathF.Tan(fieldOfView * 0.5f * MathF.PI / 180f);
+            float aspect = Screen.height > 0 ? (float)Screen.width / Screen.height : 1f;
+            Vector3 d = transform.TransformDirection(new Vector3((2f * p.x - 1f) * tan * aspect, (2f * p.y - 1f) * tan, 1f));
+            return new Ray(transform.position, d.normalized);
+        }
+        public static Camera main
+        {
+            get
+            {
+                Camera first = null;
+                foreach (var c in FindObjectsOfType<Camera>())
+                {
+                    if (first == null) first = c;
+                    if (c.enabled && c.gameObject.tag == "MainCamera") return c;
+                }
+                return first;
+            }
+        }
+    }
+
+    public class ReflectionProbe : Behaviour
+    {
+        public Rendering.ReflectionProbeMode mode;
+        public Rendering.ReflectionProbeRefreshMode refreshMode;
+        public Rendering.ReflectionProbeTimeSlicingMode timeSlicingMode;
+    }
+
+    public class ParticleSystem : Component
+    {
+        public struct EmitParams
+        {
+            public Vector3 position, velocity;
+            public bool applyShapeToPosition;
+        }
+        public int particleCount;
+        public Vector3 lastEmitPosition;
+        public void Emit(int count) { lastEmitPosition = transform.position; particleCount += count; }
+        public void Emit(EmitParams p, int count) { lastEmitPosition = p.position; particleCount += count; }
+    }
+
+    public class AudioClip : Object
+    {
+        public float length;
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
+            new AudioClip { name = name, length = frequency > 0 ? (float)lengthSamples / frequency : 0f };
+    }
+
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip;
+        public float volume = 1f, pitch = 1f, spatialBlend, minDistance = 1f, maxDistance = 500f, dopplerLevel = 1f, time;
+        public int priority = 128;
+        public bool loop;
+        bool playing, paused;
+        public bool isPlaying => playing && !paused && clip != null;
+        public void Play() { if (playing || (clip != null && time >= clip.length)) time = 0; playing = clip != null; paused = false; }
+        public void Stop() { playing = paused = false; time = 0; }
+        public void Pause() => paused = true;
+        public void UnPause() => paused = false;
+        internal override void OnFrame()
+        {
+            if (!enabled || !isPlaying) return;
+            time += Time.unscaledDeltaTime * MathF.Abs(pitch);
+            if (time < clip.length) return;
+            if (loop && clip.length > 0) time %= clip.length;
+            else { playing = false; time = 0; }
+        }
+    }
+
+    public enum AvatarIKGoal { LeftFoot, RightFoot, LeftHand, RightHand }
+
+    public class Animator : Behaviour
+    {
+        internal Props parameters;
+        public float[] layerWeights = { 1f };
+        public Vector3 lookAtPosition;
+        public float lookAtWeight;
+        public Vector3[] ikPositions = new Vector3[4];
+        public float[] ikPositionWeights = new float[4];
+        // A clone starts with fresh parameters, as a new Unity Animator does.
+        Props P => Props.Own(ref parameters, this, false);
+        T Get<T>(string name) => P.TryGetValue(name, out var o) && o is T v ? v : default;
+        public void SetTrigger(string name) => P[name] = true;
+        public void ResetTrigger(string name) => P[name] = false;
+        public void SetBool(string name, bool v) => P[name] = v;
+        public bool GetBool(string name) => Get<bool>(name);
+        public void SetFloat(string name, float v) => P[name] = v;
+        public float GetFloat(string name) => Get<float>(name);
+        public void SetInteger(string name, int v) => P[name] = v;
+        public int GetInteger(string name) => Get<int>(name);
+        public void SetLayerWeight(int layer, float w) { if (layer >= layerWeights.Length) Array.Resize(ref layerWeights, layer + 1); layerWeights[layer] = w; }
+        public float GetLayerWeight(int layer) => layer < layerWeights.Length ? layerWeights[layer] : 0f;
+        public void SetLookAtPosition(Vector3 p) => lookAtPosition = p;
+        public void SetLookAtWeight(float w) => lookAtWeight = w;
+        public void SetIKPosition(AvatarIKGoal g, Vector3 p) => ikPositions[(int)g] = p;
+        public Vector3 GetIKPosition(AvatarIKGoal g) => ikPositions[(int)g];
+        public void SetIKPositionWeight(AvatarIKGoal g, float w) => ikPositionWeights[(int)g] = w;
+        public float GetIKPositionWeight(AvatarIKGoal g) => ikPositionWeights[(int)g];
+    }
+
+    public class Texture : Object { public int width, height; }
+    public class Texture2D : Texture { public Texture2D(int width, int height) { this.width = width; this.height = height; } }
+
+    public class Gizmos
+    {
+        public static Matrix4x4 matrix = Matrix4x4.identity;
+        public static Color color = Color.white;
+        public static void DrawWireCube(Vector3 center, Vector3 size) { }
+        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Vector3 scale) { }
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+        public static void DrawSphere(Vector3 center, float radius) { }
+    }
+}
+
+namespace UnityEngine.AI
+{
+    public class NavMeshAgent : Behaviour
+    {
+        public float speed = 3.5f, angularSpeed = 120f, acceleration = 8f, radius = 0.5f, height = 2f, stoppingDistance;
+        public Vector3 velocity, desiredVelocity;
+        public bool isStopped;
+        Vector3 target;
+        bool hasTarget;
+        public Vector3 destination { get => hasTarget ? target : transform.position; set => SetDestination(value); }
+        public bool SetDestination(Vector3 p) { target = p; hasTarget = true; return true; }
+        public void Stop() => isStopped = true;
+        public void Resume() => isStopped = false;
+        public override bool enabled { get => base.enabled; set { base.enabled = value; if (!value) velocity = desiredVelocity = Vector3.zero; } }
+        internal override void OnFrame()
+        {
+            velocity = desiredVelocity = Vector3.zero;
+            float dt = Time.deltaTime;
+            if (!enabled || isStopped || !hasTarget) return;
+            Vector3 pos = transform.position, to = target - pos;
+            to.y = 0;
+            float dist = to.magnitude, left = dist - stoppingDistance;
+            if (left <= 1e-5f) return;
+            Vector3 dir = to / dist;
+            if (dt > 0)
+            {
+                float step = MathF.Min(speed * dt, left);
+                transform.position = pos + dir * step;
+                velocity = dir * (step / dt);
+                left -= step;
+                Vector3 e = transform.eulerAngles;
+                transform.eulerAngles = new Vector3(e.x, MathF.Atan2(dir.x, dir.z) * 180f / MathF.PI, e.z);
+            }
+            if (left > 1e-5f) desiredVelocity = dir * speed;
+        }
+    }
+}
