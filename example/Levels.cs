@@ -218,6 +218,15 @@ public static class Levels
     return droid;
   }
 
+  static UseTrigger Console(string name, Vector3 position, Transform room)
+  {
+    var use = Make(name, position, room, "Untagged", "Trigger").AddComponent<UseTrigger>();
+    use.GetComponent<BoxCollider>().size = new Vector3(1, 1, 0.2f);
+    use.saveOnUse = true;
+    use.uniqueId = room.name + "-" + name;
+    return use;
+  }
+
   static void Level0()
   {
     Map map = MakeMain(0);
@@ -235,14 +244,10 @@ public static class Levels
 
     // Room A: the console ahead, a pistol on a shelf to the left and a shotgun to the right, the lift further right,
     // the pit further left, the glass pane behind.
-    var console = Make("Console", new Vector3(0, 1.8f, -6), a.transform, "Untagged", "Trigger");
-    var use = console.AddComponent<UseTrigger>();
-    console.GetComponent<BoxCollider>().size = new Vector3(1, 1, 0.2f);
+    UseTrigger use = Console("Console", new Vector3(0, 1.8f, -6), a.transform);
     use.doorsToOpen = new[] { door };
     use.spawnersToActivate = new[] { spawner };
-    use.saveOnUse = true;
-    use.uniqueId = "RoomA-console";
-    use.textMesh = Make("Screen", console.transform.position, console.transform).AddComponent<TextMesh>();
+    use.textMesh = Make("Screen", use.transform.position, use.transform).AddComponent<TextMesh>();
     Solid<MeshRenderer>(Make("ShelfLeft", new Vector3(-2, 1.6f, -8), a.transform, "Untagged", "Static"), new Vector3(1, 0.2f, 1));
     Solid<MeshRenderer>(Make("ShelfRight", new Vector3(2, 1.6f, -8), a.transform, "Untagged", "Static"), new Vector3(1, 0.2f, 1));
     Weapon<Pistol>(new Vector3(-2, 1.75f, -8), a.transform);
@@ -263,6 +268,7 @@ public static class Levels
       "Hips/LeftUpperLeg/LeftLowerLeg/LeftFoot", "Hips/RightUpperLeg/RightLowerLeg/RightFoot");
     spawner.weapon = WeaponId.Pistol;
     spawner.disabled = true;
+    Console("Checkpoint", new Vector3(0, 1.8f, 13), b.transform).showMessage = "Checkpoint.";
     Barrel(new Vector3(5, 0.6f, 18), b.transform);
     MakeDroid(new Vector3(-6, 0, 26), false);
     var exit = Make("Exit", new Vector3(0, 1, 29), b.transform);
