@@ -222,6 +222,7 @@ public static class Levels
   {
     var use = Make(name, position, room, "Untagged", "Trigger").AddComponent<UseTrigger>();
     use.GetComponent<BoxCollider>().size = new Vector3(1, 1, 0.2f);
+    use.GetComponent<BoxCollider>().isTrigger = true;
     use.saveOnUse = true;
     use.uniqueId = room.name + "-" + name;
     return use;

@@ -160,13 +160,14 @@ namespace UnityEngine
 
   public static class Time
   {
-    public static float deltaTime, unscaledDeltaTime, time, unscaledTime, timeScale = 1, fixedDeltaTime = 0.02f;
+    public static float unscaledDeltaTime, time, unscaledTime, timeScale = 1, fixedDeltaTime = 0.02f;
     public static int frameCount;
+    // Follows timeScale at once, so a script that resumes the game moves this very frame.
+    public static float deltaTime { get { return unscaledDeltaTime * timeScale; } }
 
     internal static void Advance(float dt)
     {
       unscaledDeltaTime = dt;
-      deltaTime = dt * timeScale;
       unscaledTime += dt;
       time += deltaTime;
       frameCount++;
