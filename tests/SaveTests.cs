@@ -7,7 +7,7 @@ using Xunit;
 public class SaveTests
 {
   // The looping sounds of this level: other tests may leave sounds kept between levels.
-  static string[] Loops(Game game) { return game.FindAll<SoundInstance>().Where(s => !s.keepBetweenScenes && s.GetComponent<AudioSource>().loop).Select(s => s.GetComponent<AudioSource>().clip.name).ToArray(); }
+  static string[] Loops(Game game) { return game.FindAll<SoundInstance>().Where(s => s.GetComponent<AudioSource>().loop).Select(s => s.GetComponent<AudioSource>().clip.name).ToArray(); }
 
   static bool Near(Vector3 a, Vector3 b, float within = 0.2f) { return Vector3.Distance(a, b) < within; }
 

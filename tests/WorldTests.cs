@@ -175,6 +175,8 @@ public class WorldTests
     Assert.Equal(new[] { "Noise", "Music1" }, Main.sounds.Take(2).Select(s => s.audioSource.clip.name));
     Assert.True(Main.sounds[0].audioSource.isPlaying);
     Assert.Null(game.FindAll<AudioSource>().FirstOrDefault(s => s.clip.name == "Music0"));
+    UnityEngine.Object.Destroy(Main.sounds[0].gameObject);
+    game.Play("1");
   }
 
   [Fact]

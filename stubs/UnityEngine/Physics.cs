@@ -247,8 +247,7 @@ namespace UnityEngine
         // Moves without any collision response, then reports the triggers it came into.
         public CollisionFlags Move(Vector3 motion)
         {
-            // Like the engine's, a motion that is not a number moves nothing.
-            if (!enabled || !gameObject.activeInHierarchy || float.IsNaN(motion.x + motion.y + motion.z)) return CollisionFlags.None;
+            if (!enabled || !gameObject.activeInHierarchy) return CollisionFlags.None;
             transform.position += motion;
             lastVelocity = Time.deltaTime > 0f ? motion / Time.deltaTime : Vector3.zero;
             Vector3 c = transform.TransformPoint(center), up = Vector3.up * (height * Mathf.Abs(transform.lossyScale.y) * 0.5f);
