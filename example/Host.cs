@@ -14,7 +14,7 @@ public class Host
   readonly TextWriter output;
   string lastLine;
   int repeats;
-  int level = -1;
+  Main level;
   HashSet<string> shown = new HashSet<string>();
   HashSet<AudioSource> heard = new HashSet<AudioSource>();
 
@@ -36,9 +36,12 @@ public class Host
   }
 
   // A line names the keys and buttons held (KeyCode names), an optional aim move per frame (aim=x,y) and a frame
-  // count (default 1). The keys are pressed on the first frame and held for the rest.
+  // count (default 1). The keys are pressed on the first frame and held for the rest. A '#' starts a comment.
   public void Play(string line)
   {
+    line = line.Split('#')[0];
+    if (line.Trim() == "")
+      return;
     var keys = new List<KeyCode>();
     float aimX = 0, aimY = 0;
     int frames = 1;
@@ -68,10 +71,10 @@ public class Host
 
   void Observe()
   {
-    if (SceneManager.GetActiveScene().buildIndex != level)
+    if (Main.instance != level)
     {
-      level = SceneManager.GetActiveScene().buildIndex;
-      Print("level " + level + " loaded");
+      level = Main.instance;
+      Print("level " + SceneManager.GetActiveScene().buildIndex + " loaded");
     }
     foreach (string label in GUI.labels)
       if (!shown.Contains(label))
