@@ -37,8 +37,6 @@ namespace UnityEngine
         public void SetColor(string name, Color c) => P[name] = c;
         public Vector4 GetVector(string name) => P.TryGetValue(name, out var o) ? (o is Color c ? new Vector4(c.r, c.g, c.b, c.a) : (Vector4)o) : Vector4.zero;
         public void SetVector(string name, Vector4 v) => P[name] = v;
-        public float GetFloat(string name) => P.TryGetValue(name, out var o) && o is float f ? f : 0f;
-        public void SetFloat(string name, float f) => P[name] = f;
     }
 
     public class Mesh : Object
@@ -187,7 +185,6 @@ namespace UnityEngine
         public struct EmitParams
         {
             public Vector3 position, velocity;
-            public bool applyShapeToPosition;
         }
         public int particleCount;
         public Vector3 lastEmitPosition;
@@ -238,19 +235,14 @@ namespace UnityEngine
         Props P => Props.Own(ref parameters, this, false);
         T Get<T>(string name) => P.TryGetValue(name, out var o) && o is T v ? v : default;
         public void SetTrigger(string name) => P[name] = true;
-        public void ResetTrigger(string name) => P[name] = false;
         public void SetBool(string name, bool v) => P[name] = v;
         public bool GetBool(string name) => Get<bool>(name);
         public void SetFloat(string name, float v) => P[name] = v;
-        public float GetFloat(string name) => Get<float>(name);
         public void SetInteger(string name, int v) => P[name] = v;
-        public int GetInteger(string name) => Get<int>(name);
         public void SetLayerWeight(int layer, float w) { if (layer >= layerWeights.Length) Array.Resize(ref layerWeights, layer + 1); layerWeights[layer] = w; }
-        public float GetLayerWeight(int layer) => layer < layerWeights.Length ? layerWeights[layer] : 0f;
         public void SetLookAtPosition(Vector3 p) => lookAtPosition = p;
         public void SetLookAtWeight(float w) => lookAtWeight = w;
         public void SetIKPosition(AvatarIKGoal g, Vector3 p) => ikPositions[(int)g] = p;
-        public Vector3 GetIKPosition(AvatarIKGoal g) => ikPositions[(int)g];
         public void SetIKPositionWeight(AvatarIKGoal g, float w) => ikPositionWeights[(int)g] = w;
         public float GetIKPositionWeight(AvatarIKGoal g) => ikPositionWeights[(int)g];
     }
@@ -265,7 +257,6 @@ namespace UnityEngine
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
         public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Vector3 scale) { }
         public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawSphere(Vector3 center, float radius) { }
     }
 }
 

@@ -238,7 +238,6 @@ namespace UnityEngine
   public static class Debug
   {
     public static void Log(object message) { Application.Log(message, LogType.Log); }
-    public static void LogWarning(object message) { Application.Log(message, LogType.Warning); }
     public static void LogError(object message) { Application.Log(message, LogType.Error); }
     public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0) { }
   }
@@ -277,7 +276,6 @@ namespace UnityEngine
     public static implicit operator int(LayerMask mask) { return mask.value; }
     public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
     public static int NameToLayer(string layerName) { return Array.IndexOf(names, layerName); }
-    public static string LayerToName(int layer) { return layer >= 0 && layer < names.Length ? names[layer] : ""; }
     public static int GetMask(params string[] layerNames) { return layerNames.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (mask, l) => mask | 1 << l); }
   }
 
@@ -348,7 +346,6 @@ namespace UnityEngine.SceneManagement
 
     // The host registers each level as a builder that makes the scene's objects, with their fields set, in order.
     public static void Register(int buildIndex, string name, Action build) { scenes[buildIndex] = (name, build); }
-    public static int sceneCountInBuildSettings { get { return scenes.Count; } }
     public static void LoadScene(int sceneBuildIndex) { pending = sceneBuildIndex; }
     public static void LoadScene(string sceneName) { pending = scenes.First(s => s.Value.name == sceneName).Key; }
     public static Scene GetActiveScene() { return new Scene { buildIndex = active, name = active >= 0 ? scenes[active].name : "" }; }

@@ -295,7 +295,6 @@ namespace UnityEngine
           yield return t;
     }
 
-    public int childCount { get { return children.Count; } }
     public Transform GetChild(int index) { return children[index]; }
     public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
     public Transform root { get { return parent == null ? this : parent.root; } }
