@@ -97,6 +97,6 @@ public class PlayerTests
     Assert.Null(game.player.weapon);
     Assert.Null(pistol.owner);
     Assert.Null(pistol.transform.parent);
-    Assert.True(pistol.transform.position.x > 1.5f);
+    Assert.True(pistol.transform.position.x > 1.4f);
   }
 }

@@ -352,11 +352,18 @@ namespace UnityEngine
                 b.velocity *= 1f / (1f + b.drag * step);
                 b.angularVelocity *= 1f / (1f + b.angularDrag * step);
                 Vector3 pos = b.transform.position, motion = b.velocity * step;
-                float len = motion.magnitude;
-                if (len > 0f && b.detectCollisions &&
-                    Cast(pos, motion, 0f, len + Skin, AllLayers, QueryTriggerInteraction.Ignore, c => Related(c.transform, b.transform), null, out var hit))
+                float len = motion.magnitude, reach = 0f;
+                // The ray leaves the pivot; the body stops when the side of its own collider that leads reaches a surface.
+                var own = b.GetComponent<Collider>();
+                if (own != null && len > 0f)
                 {
-                    pos += motion / len * Mathf.Max(0f, hit.distance - Skin);
+                    Vector3 dir = motion / len, e = own.bounds.extents;
+                    reach = Mathf.Max(0f, Vector3.Dot(own.bounds.center - pos, dir) + e.x * Mathf.Abs(dir.x) + e.y * Mathf.Abs(dir.y) + e.z * Mathf.Abs(dir.z));
+                }
+                if (len > 0f && b.detectCollisions &&
+                    Cast(pos, motion, 0f, len + reach + Skin, AllLayers, QueryTriggerInteraction.Ignore, c => Related(c.transform, b.transform), null, out var hit))
+                {
+                    pos += motion / len * Mathf.Max(0f, hit.distance - reach - Skin);
                     if (hit.collider != b.contact)
                     {
                         var other = hit.collider.attachedRigidbody;
