@@ -12,26 +12,12 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine
 {
-    // Named values owned by one object: a clone (which shares the reference) makes its own on first use.
-    internal class Props : Dictionary<string, object>
-    {
-        public object owner;
-        public static Props Own(ref Props p, object owner, bool keep)
-        {
-            if (p != null && p.owner == owner) return p;
-            var n = new Props { owner = owner };
-            if (keep && p != null) foreach (var kv in p) n[kv.Key] = kv.Value;
-            return p = n;
-        }
-    }
-
     public class Material : Object
     {
-        internal Props props;
+        internal Dictionary<string, object> P = new Dictionary<string, object>();
         internal Renderer instanceOf;
         public Material() { }
-        public Material(Material source) { name = source.name; props = source.props; if (props != null) Props.Own(ref props, this, true); }
-        Props P => Props.Own(ref props, this, true);
+        public Material(Material source) { name = source.name; P = new Dictionary<string, object>(source.P); }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Color GetColor(string name) => P.TryGetValue(name, out var o) ? (o is Vector4 v ? new Color(v.x, v.y, v.z, v.w) : (Color)o) : Color.black;
         public void SetColor(string name, Color c) => P[name] = c;
@@ -225,14 +211,12 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        internal Props parameters;
+        internal Dictionary<string, object> P = new Dictionary<string, object>();
         public float[] layerWeights = { 1f };
         public Vector3 lookAtPosition;
         public float lookAtWeight;
         public Vector3[] ikPositions = new Vector3[4];
         public float[] ikPositionWeights = new float[4];
-        // A clone starts with fresh parameters, as a new Unity Animator does.
-        Props P => Props.Own(ref parameters, this, false);
         T Get<T>(string name) => P.TryGetValue(name, out var o) && o is T v ? v : default;
         public void SetTrigger(string name) => P[name] = true;
         public void SetBool(string name, bool v) => P[name] = v;

@@ -44,8 +44,7 @@ namespace UnityEngine
         return (T)(Object)Clone(c.gameObject, null).components[c.gameObject.components.IndexOf(c)];
       var copy = (T)original.MemberwiseClone();
       foreach (FieldInfo f in Fields(copy.GetType()))
-        if (f.GetValue(copy) is Array array)
-          f.SetValue(copy, array.Clone());
+        f.SetValue(copy, Remap(f.GetValue(copy), new Dictionary<Object, Object>()));
       return copy;
     }
 
@@ -70,8 +69,9 @@ namespace UnityEngine
           yield return f;
     }
 
-    // Copies a hierarchy: fields as Unity serializes them (engine components keep all their state), with references
-    // into the hierarchy pointed at the copies. The clone wakes once it stands where it was asked to.
+    // Copies a hierarchy: fields as Unity serializes them (engine components keep all their state), arrays, lists and
+    // dictionaries as copies, with references into the hierarchy pointed at the copies. The clone wakes once it stands
+    // where it was asked to.
     static GameObject Clone(GameObject original, Action<Transform> place)
     {
       var map = new Dictionary<Object, Object>();
@@ -134,6 +134,13 @@ namespace UnityEngine
         var copy = (Array)array.Clone();
         for (int i = 0; i < copy.Length; i++)
           copy.SetValue(Remap(copy.GetValue(i), map), i);
+        return copy;
+      }
+      if (value is IDictionary dictionary)
+      {
+        var copy = (IDictionary)Activator.CreateInstance(value.GetType());
+        foreach (DictionaryEntry entry in dictionary)
+          copy[entry.Key] = Remap(entry.Value, map);
         return copy;
       }
       if (value is IList list && value.GetType().IsGenericType)
