@@ -90,14 +90,18 @@ public class Host
   {
     Player player = Main.player;
     Weapon weapon = player.weapon;
-    return string.Format("t={0:F2} scale={1:F2} player={2} view=({3:F0}, {4:F0}) ground={5} dead={6} weapon={7} doors=[{8}] rooms=[{9}] robots=[{10}] droids=[{11}] entities=[{12}]",
+    Planet planet = UnityEngine.Object.FindObjectOfType<Planet>();
+    return string.Format("t={0:F2} scale={1:F2} player={2} view=({3:F0}, {4:F0}) ground={5} dead={6} weapon={7} doors=[{8}] rooms=[{9}] robots=[{10}] droids=[{11}] entities=[{12}] particles={13} lights={14} shake={15:F1} planet={16}",
       Time.time, Time.timeScale, player.transform.position, player.camRot.x, player.camRot.y, player.onGround, player.isDead,
       weapon == null ? "none" : weapon.GetType().Name + " ammo " + weapon.ammo,
       string.Join(" ", Map.instance.doors.Select(d => d.openProgress.ToString("F2"))),
       string.Join(" ", Room.rooms.Where(r => r.isVisible).Select(r => r.name)),
       string.Join(" ", UnityEngine.Object.FindObjectsOfType<Robot>().Select(r => r.transform.position + " health " + r.health + (r.alerted ? " alerted" : "") + (r.isDead ? " dead" : ""))),
       string.Join(" ", UnityEngine.Object.FindObjectsOfType<Droid>().Select(d => d.transform.position + (d.activated ? " active" : ""))),
-      string.Join(" ", Main.entities.Where(e => !(e is Weapon w && w.owner != null)).Select(e => e.GetType().Name)));
+      string.Join(" ", Main.entities.Where(e => !(e is Weapon w && w.owner != null)).Select(e => e.GetType().Name)),
+      Main.instance.transform.Cast<Transform>().Sum(t => t.GetComponent<ParticleSystem>().particleCount),
+      UnityEngine.Object.FindObjectsOfType<Light>().Count(l => l.enabled && l.transform.parent == null), player.cameraShake,
+      planet == null ? "-" : planet.transform.eulerAngles.y.ToString("F0"));
   }
 
   // A line that repeats is counted, not printed again.

@@ -272,10 +272,26 @@ public static class Levels
     Console("Checkpoint", new Vector3(0, 1.8f, 13), b.transform).showMessage = "Checkpoint.";
     Barrel(new Vector3(5, 0.6f, 18), b.transform);
     MakeDroid(new Vector3(-6, 0, 26), false);
+    Sky(new Vector3(0, 40, 60));
     var exit = Make("Exit", new Vector3(0, 1, 29), b.transform);
     exit.AddComponent<NextMapTrigger>();
     exit.GetComponent<BoxCollider>().size = new Vector3(4, 2, 1);
     exit.GetComponent<BoxCollider>().isTrigger = true;
+  }
+
+  // The decor: a planet with its clouds in the sky, its mesh's tangents recalculated, and a colour-cycling glow.
+  static void Sky(Vector3 position)
+  {
+    var planet = Make("Planet", position);
+    Renderer(planet, Box(new Vector3(10, 10, 10)));
+    planet.AddComponent<TangentTest>();
+    planet.AddComponent<Planet>().cloudsSphere = Make("Clouds", position, planet.transform);
+    var glow = Make("Glow", position, planet.transform);
+    Renderer(glow, Box(Vector3.one));
+    var effect = glow.AddComponent<ExplosionEffect>();
+    effect.meshRenderer = glow.GetComponent<MeshRenderer>();
+    effect.loopDuration = 2;
+    effect.lifeTimeMax = 4;
   }
 
   static void Level1()
