@@ -329,9 +329,7 @@ public class Main : MonoBehaviour
   /// </summary>
   public static bool Raycast(Ray ray, out RayHitInfo hit, float distance, string[] layers = null, GameObject[] ignoredObjects = null, bool ignoreTriggers = false)
   {
-    BakeMobs(layers);
-    RaycastHit[] hits = Physics.RaycastAll(ray, distance, GetMask(layers), ignoreTriggers ? QueryTriggerInteraction.Ignore : QueryTriggerInteraction.Collide);
-    return Nearest(hits, ignoredObjects, null, out hit);
+    return Cast(ray, out hit, distance, 0f, null, layers, ignoredObjects, ignoreTriggers);
   }
 
   /// <summary>
@@ -340,9 +338,7 @@ public class Main : MonoBehaviour
   /// </summary>
   public static bool DamageRaycast(Ray ray, out RayHitInfo hit, float distance, GameObject owner, string[] layers, GameObject[] ignoredObjects, DamageType damageType, float damage, float rigidbodyForce, bool ignoreTriggers = false)
   {
-    BakeMobs(layers);
-    RaycastHit[] hits = Physics.RaycastAll(ray, distance, GetMask(layers), ignoreTriggers ? QueryTriggerInteraction.Ignore : QueryTriggerInteraction.Collide);
-    if (!Nearest(hits, ignoredObjects, owner, out hit))
+    if (!Cast(ray, out hit, distance, 0f, owner, layers, ignoredObjects, ignoreTriggers))
     {
       return false;
     }
@@ -352,14 +348,22 @@ public class Main : MonoBehaviour
 
   public static bool DamageSpherecast(Ray ray, out RayHitInfo hit, float distance, float radius, GameObject owner, string[] layers, GameObject[] ignoredObjects, DamageType damageType, float damage, float rigidbodyForce)
   {
-    BakeMobs(layers);
-    RaycastHit[] hits = Physics.SphereCastAll(ray, radius, distance, GetMask(layers), QueryTriggerInteraction.Ignore);
-    if (!Nearest(hits, ignoredObjects, owner, out hit))
+    if (!Cast(ray, out hit, distance, radius, owner, layers, ignoredObjects, true))
     {
       return false;
     }
     Damage(ray, ref hit, damageType, damage, rigidbodyForce);
     return true;
+  }
+
+  // A ray, or a sphere when radius > 0.
+  static bool Cast(Ray ray, out RayHitInfo hit, float distance, float radius, GameObject owner, string[] layers, GameObject[] ignoredObjects, bool ignoreTriggers)
+  {
+    BakeMobs(layers);
+    int mask = layers == null ? Physics.DefaultRaycastLayers : LayerMask.GetMask(layers);
+    QueryTriggerInteraction triggers = ignoreTriggers ? QueryTriggerInteraction.Ignore : QueryTriggerInteraction.Collide;
+    RaycastHit[] hits = radius > 0f ? Physics.SphereCastAll(ray, radius, distance, mask, triggers) : Physics.RaycastAll(ray, distance, mask, triggers);
+    return Nearest(hits, ignoredObjects, owner, out hit);
   }
 
   // Mobs' mesh colliders only hold a mesh once baked.
@@ -373,11 +377,6 @@ public class Main : MonoBehaviour
     {
       mobs[i].BakeMesh();
     }
-  }
-
-  static int GetMask(string[] layers)
-  {
-    return layers == null ? Physics.DefaultRaycastLayers : LayerMask.GetMask(layers);
   }
 
   static bool Nearest(RaycastHit[] hits, GameObject[] ignoredObjects, GameObject owner, out RayHitInfo hit)
