@@ -36,14 +36,9 @@ namespace UnityEngine
         public Vector3[] vertices { get => _vertices; set { _vertices = value ?? new Vector3[0]; RecalculateBounds(); } }
         public void RecalculateBounds()
         {
-            if (_vertices.Length == 0) { bounds = new Bounds(Vector3.zero, Vector3.zero); return; }
-            Vector3 min = _vertices[0], max = _vertices[0];
+            bounds = new Bounds(_vertices.Length == 0 ? Vector3.zero : _vertices[0], Vector3.zero);
             foreach (var v in _vertices)
-            {
-                min = new Vector3(MathF.Min(min.x, v.x), MathF.Min(min.y, v.y), MathF.Min(min.z, v.z));
-                max = new Vector3(MathF.Max(max.x, v.x), MathF.Max(max.y, v.y), MathF.Max(max.z, v.z));
-            }
-            bounds = new Bounds((min + max) * 0.5f, max - min);
+                bounds.Encapsulate(v);
         }
     }
 
@@ -81,22 +76,7 @@ namespace UnityEngine
             set => sharedMaterial = value;
         }
         internal virtual Bounds? LocalBounds() { var f = GetComponent<MeshFilter>(); return f != null && f.sharedMesh != null ? f.sharedMesh.bounds : (Bounds?)null; }
-        public Bounds bounds
-        {
-            get
-            {
-                Bounds? lb = LocalBounds();
-                if (lb == null) return new Bounds(transform.position, Vector3.zero);
-                Vector3 c = lb.Value.center, e = lb.Value.size * 0.5f, min = default, max = default;
-                for (int i = 0; i < 8; i++)
-                {
-                    Vector3 p = transform.TransformPoint(c + new Vector3((i & 1) != 0 ? e.x : -e.x, (i & 2) != 0 ? e.y : -e.y, (i & 4) != 0 ? e.z : -e.z));
-                    min = i == 0 ? p : new Vector3(MathF.Min(min.x, p.x), MathF.Min(min.y, p.y), MathF.Min(min.z, p.z));
-                    max = i == 0 ? p : new Vector3(MathF.Max(max.x, p.x), MathF.Max(max.y, p.y), MathF.Max(max.z, p.z));
-                }
-                return new Bounds((min + max) * 0.5f, max - min);
-            }
-        }
+        public Bounds bounds { get { Bounds? lb = LocalBounds(); return lb == null ? new Bounds(transform.position, Vector3.zero) : Physics.WorldBounds(transform, lb.Value); } }
     }
 
     public class MeshRenderer : Renderer { }

@@ -70,16 +70,7 @@ namespace UnityEngine
         public Vector3 center;
         public Vector3 size = Vector3.one;
 
-        public override Bounds bounds
-        {
-            get
-            {
-                var pts = new Vector3[8];
-                for (int i = 0; i < 8; i++)
-                    pts[i] = transform.TransformPoint(center + new Vector3(((i & 1) != 0 ? 0.5f : -0.5f) * size.x, ((i & 2) != 0 ? 0.5f : -0.5f) * size.y, ((i & 4) != 0 ? 0.5f : -0.5f) * size.z));
-                return Physics.PointsBounds(pts, pts.Length);
-            }
-        }
+        public override Bounds bounds => Physics.WorldBounds(transform, new Bounds(center, size));
 
         internal override bool Contains(Vector3 p)
         {
@@ -140,18 +131,7 @@ namespace UnityEngine
     {
         public Mesh sharedMesh;
 
-        public override Bounds bounds
-        {
-            get
-            {
-                if (sharedMesh == null) return new Bounds(transform.position, Vector3.zero);
-                Vector3 mn = sharedMesh.bounds.min, sz = sharedMesh.bounds.size;
-                var pts = new Vector3[8];
-                for (int i = 0; i < 8; i++)
-                    pts[i] = transform.TransformPoint(mn + new Vector3((i & 1) * sz.x, ((i >> 1) & 1) * sz.y, ((i >> 2) & 1) * sz.z));
-                return Physics.PointsBounds(pts, pts.Length);
-            }
-        }
+        public override Bounds bounds => sharedMesh == null ? new Bounds(transform.position, Vector3.zero) : Physics.WorldBounds(transform, sharedMesh.bounds);
 
         internal override bool Contains(Vector3 p)
         {
@@ -442,15 +422,13 @@ namespace UnityEngine
             return true;
         }
 
-        internal static Bounds PointsBounds(Vector3[] p, int n)
+        // The world box around a local box's eight corners.
+        internal static Bounds WorldBounds(Transform t, Bounds local)
         {
-            Vector3 mn = p[0], mx = p[0];
-            for (int i = 1; i < n; i++)
-            {
-                mn = new Vector3(Mathf.Min(mn.x, p[i].x), Mathf.Min(mn.y, p[i].y), Mathf.Min(mn.z, p[i].z));
-                mx = new Vector3(Mathf.Max(mx.x, p[i].x), Mathf.Max(mx.y, p[i].y), Mathf.Max(mx.z, p[i].z));
-            }
-            return new Bounds((mn + mx) * 0.5f, mx - mn);
+            var b = new Bounds(t.TransformPoint(local.min), Vector3.zero);
+            for (int i = 1; i < 8; i++)
+                b.Encapsulate(t.TransformPoint(local.min + Vector3.Scale(local.size, new Vector3(i & 1, (i >> 1) & 1, (i >> 2) & 1))));
+            return b;
         }
 
         internal static Vector3 ClosestOnSegment(Vector3 p, Vector3 a, Vector3 b)
