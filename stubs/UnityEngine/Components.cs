@@ -116,7 +116,7 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60f, nearClipPlane = 0.3f;
+        public float fieldOfView = 60f;
         public Ray ViewportPointToRay(Vector3 p)
         {
             float tan = MathF.Tan(fieldOfView * 0.5f * MathF.PI / 180f);
@@ -168,7 +168,7 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f, pitch = 1f, spatialBlend, minDistance = 1f, maxDistance = 500f, dopplerLevel = 1f, time;
+        public float volume = 1f, pitch = 1f, spatialBlend, maxDistance = 500f, dopplerLevel = 1f, time;
         public int priority = 128;
         public bool loop;
         bool playing, paused;
@@ -228,7 +228,7 @@ namespace UnityEngine.AI
 {
     public class NavMeshAgent : Behaviour
     {
-        public float speed = 3.5f, angularSpeed = 120f, acceleration = 8f, radius = 0.5f, height = 2f, stoppingDistance;
+        public float speed = 3.5f, radius = 0.5f, height = 2f, stoppingDistance;
         public Vector3 velocity, desiredVelocity;
         public bool isStopped;
         Vector3 target;

@@ -25,10 +25,7 @@ namespace UnityEngine
     public class Collision
     {
         public GameObject gameObject;
-        public Collider collider;
-        public Rigidbody rigidbody;
-        public Vector3 impulse, relativeVelocity;
-        public Transform transform => gameObject != null ? gameObject.transform : null;
+        public Vector3 impulse;
     }
 
     public class Collider : Component
@@ -206,7 +203,7 @@ namespace UnityEngine
     public class CharacterController : Collider
     {
         public Vector3 center;
-        public float height = 2f, radius = 0.5f, stepOffset = 0.3f, slopeLimit = 45f;
+        public float height = 2f, radius = 0.5f, stepOffset = 0.3f;
         Vector3 lastVelocity;
         public bool isGrounded => false;
         public CollisionFlags collisionFlags => CollisionFlags.None;
@@ -275,12 +272,6 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Cast(ray.origin, ray.direction, 0f, maxDistance, layerMask, queryTriggerInteraction, null, null, out hitInfo);
 
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Cast(ray.origin, ray.direction, 0f, maxDistance, layerMask, queryTriggerInteraction, null, null, out _);
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Cast(origin, direction, 0f, maxDistance, layerMask, queryTriggerInteraction, null, null, out hitInfo);
-
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             var all = new List<RaycastHit>();
@@ -346,10 +337,8 @@ namespace UnityEngine
                     pos += motion / len * Mathf.Max(0f, hit.distance - reach - Skin);
                     if (hit.collider != b.contact)
                     {
-                        var other = hit.collider.attachedRigidbody;
-                        Vector3 ov = other != null ? other.velocity : Vector3.zero;
-                        messages.Add((b.gameObject, new Collision { gameObject = hit.collider.gameObject, collider = hit.collider, rigidbody = other, impulse = b.velocity * b.mass, relativeVelocity = b.velocity - ov }));
-                        messages.Add((hit.collider.gameObject, new Collision { gameObject = b.gameObject, collider = b.GetComponent<Collider>(), rigidbody = b, impulse = -b.velocity * b.mass, relativeVelocity = ov - b.velocity }));
+                        messages.Add((b.gameObject, new Collision { gameObject = hit.collider.gameObject, impulse = b.velocity * b.mass }));
+                        messages.Add((hit.collider.gameObject, new Collision { gameObject = b.gameObject, impulse = -b.velocity * b.mass }));
                     }
                     b.contact = hit.collider;
                     b.velocity = Vector3.zero;
