@@ -78,12 +78,13 @@ namespace UnityEngine
     {
       LoadPendingScene();
       Time.Advance(dt);
-      var behaviours = Live().OfType<MonoBehaviour>().ToList();
+      var components = Live().ToList();
+      var behaviours = components.OfType<MonoBehaviour>().ToList();
       Run(behaviours, "Start", b => !b.started && (b.started = true));
       Run(behaviours, "FixedUpdate");
       Physics.Simulate(Time.deltaTime);
-      foreach (Component c in Live().ToArray())
-        if (!c.destroyed)
+      foreach (Component c in components)
+        if (!c.destroyed && c.gameObject.activeInHierarchy)
           c.OnFrame();
       Run(behaviours, "Update");
       Run(behaviours, "LateUpdate");
