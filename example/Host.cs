@@ -16,6 +16,7 @@ public class Host
   int repeats;
   Main level;
   HashSet<string> shown = new HashSet<string>();
+  HashSet<Texture> drawn = new HashSet<Texture>();
   HashSet<AudioSource> heard = new HashSet<AudioSource>();
 
   static Host()
@@ -80,6 +81,10 @@ public class Host
       if (!shown.Contains(label))
         Print("screen: " + label);
     shown = new HashSet<string>(GUI.labels);
+    foreach (Texture texture in GUI.textures)
+      if (!drawn.Contains(texture))
+        Print("drawn: " + texture.name);
+    drawn = new HashSet<Texture>(GUI.textures);
     heard.RemoveWhere(source => source == null);
     foreach (AudioSource source in UnityEngine.Object.FindObjectsOfType<AudioSource>())
       if (source.isPlaying && source.clip != null && heard.Add(source))

@@ -76,7 +76,7 @@ public static class Levels
     main.weaponTypes = new Weapon[] { Weapon<Pistol>(Vector3.zero, null, true), null, Weapon<Shotgun>(Vector3.zero, null, true) };
     main.entityPrefabs = new Entity[] { Barrel(Vector3.zero, null, true), null, Glass(Vector3.zero, null, true) };
     main.spawnEnemies = true;
-    main.crosshair = new Texture2D(32, 32);
+    main.crosshair = new Texture2D(32, 32) { name = "Crosshair" };
     var map = Make("Map", Vector3.zero, null, "Map").AddComponent<Map>();
     map.mapIndex = mapIndex;
     map.mapName = "Level" + mapIndex;
@@ -147,6 +147,28 @@ public static class Levels
     Make("Light", center, Make("Lights", center, go.transform).transform).AddComponent<Light>();
     Make("Reflections", center, go.transform);
     return room;
+  }
+
+  // The room's walls on the Static layer, as high as the room and centred on its edges: the back (-z) one unless
+  // another room's front stands there, the sides, and the front with a doorway of the given width and height.
+  static void Walls(Room room, Vector3 size, bool back = true, float doorWidth = 0, float doorHeight = 0)
+  {
+    float side = (size.x - doorWidth) / 2;
+    if (back)
+      Wall(room, new Vector3(0, 0, -size.z / 2), new Vector3(size.x, size.y, 0));
+    Wall(room, new Vector3(-size.x / 2, 0, 0), new Vector3(0, size.y, size.z));
+    Wall(room, new Vector3(size.x / 2, 0, 0), new Vector3(0, size.y, size.z));
+    Wall(room, new Vector3((side - size.x) / 2, 0, size.z / 2), new Vector3(side, size.y, 0));
+    Wall(room, new Vector3((size.x - side) / 2, 0, size.z / 2), new Vector3(side, size.y, 0));
+    if (doorWidth > 0)
+      Wall(room, new Vector3(0, doorHeight, size.z / 2), new Vector3(doorWidth, size.y - doorHeight, 0));
+  }
+
+  // A wall standing on the given point of the room's floor, half a unit thick where its size is 0.
+  static void Wall(Room room, Vector3 at, Vector3 size)
+  {
+    Vector3 position = room.transform.position + at + new Vector3(0, size.y / 2, 0);
+    Solid<MeshRenderer>(Make("Wall", position, room.transform, "Untagged", "Static"), size + new Vector3(size.x == 0 ? 0.5f : 0, 0, size.z == 0 ? 0.5f : 0));
   }
 
   static void Connect(Room a, Room b, Door door)
@@ -233,6 +255,8 @@ public static class Levels
     Map map = MakeMain(0);
     Room a = MakeRoom("RoomA", new Vector3(0, 2.5f, 0), new Vector3(20, 5, 20));
     Room b = MakeRoom("RoomB", new Vector3(0, 2.5f, 20), new Vector3(20, 5, 20));
+    Walls(a, new Vector3(20, 5, 20), true, 4, 4);
+    Walls(b, new Vector3(20, 5, 20), false);
     var door = Solid<Door>(Make("Door", new Vector3(0, 2, 10), null, "Untagged", "Static"), new Vector3(4, 4, 0.5f));
     door.isLocked = true;
     Connect(a, b, door);
@@ -246,6 +270,7 @@ public static class Levels
     // Room A: the console ahead, a pistol on a shelf to the left and a shotgun to the right, the lift further right,
     // the pit further left, the glass pane behind.
     UseTrigger use = Console("Console", new Vector3(0, 1.8f, -6), a.transform);
+    use.saveOnUse = false;
     use.doorsToOpen = new[] { door };
     use.spawnersToActivate = new[] { spawner };
     use.textMesh = Make("Screen", use.transform.position, use.transform).AddComponent<TextMesh>();
@@ -253,7 +278,7 @@ public static class Levels
     Solid<MeshRenderer>(Make("ShelfRight", new Vector3(2, 1.6f, -8), a.transform, "Untagged", "Static"), new Vector3(1, 0.2f, 1));
     Weapon<Pistol>(new Vector3(-2, 1.75f, -8), a.transform);
     Weapon<Shotgun>(new Vector3(2, 1.75f, -8), a.transform);
-    var lift = Solid<Lift>(Make("Lift", new Vector3(7, 0.1f, -8), a.transform, "Untagged", "Dynamic"), new Vector3(3, 0.2f, 3));
+    var lift = Solid<Lift>(Make("Lift", new Vector3(7, -0.1f, -8), a.transform, "Untagged", "Dynamic"), new Vector3(3, 0.2f, 3));
     lift.offset = new Vector3(0, 3, 0);
     lift.toggleTime = 2;
     Glass(new Vector3(0, 1.5f, -9.5f), a.transform);
@@ -297,7 +322,7 @@ public static class Levels
   static void Level1()
   {
     MakeMain(1);
-    MakeRoom("Hall", new Vector3(0, 2.5f, 0), new Vector3(40, 5, 40));
+    Walls(MakeRoom("Hall", new Vector3(0, 2.5f, 0), new Vector3(40, 5, 40)), new Vector3(40, 5, 40));
     MakePlayer(new Vector3(0, 0, -15));
     MakeDroid(new Vector3(0, 0, 15), true);
   }

@@ -61,6 +61,7 @@ public class Bullet : Projectile
     writer.Write(transform.position);
     writer.Write(transform.eulerAngles);
     writer.Write(velocity);
+    writer.Write(damage);
   }
 
   public override void Load(BinaryReader reader)
@@ -68,5 +69,6 @@ public class Bullet : Projectile
     transform.position = reader.ReadVector3();
     transform.eulerAngles = reader.ReadVector3();
     velocity = reader.ReadVector3();
+    damage = reader.ReadSingle();
   }
 }

@@ -106,11 +106,11 @@ public class Main : MonoBehaviour
 
     if (!isPaused)
     {
-      // Slow motion runs in real time: eases toward 0.2 while it lasts, then back to 1.
+      // Slow motion runs in real time: eases toward 0.2 while it lasts and the player lives, then back to 1.
       if (slowmotionTime > 0f)
       {
         slowmotionTime -= Time.unscaledDeltaTime;
-        timeScale = Mathf.Lerp(timeScale, 0.2f, Time.unscaledDeltaTime * 10f);
+        timeScale = player.isDead ? 1f : Mathf.Lerp(timeScale, 0.2f, Time.unscaledDeltaTime * 10f);
       }
       else
       {
@@ -420,10 +420,6 @@ public class Main : MonoBehaviour
     if (hit.hittable != null)
     {
       hit.solid = hit.hittable.OnHit(ray, hit, damageType, damage, rigidbodyForce);
-    }
-    else if (hit.rigidbody != null)
-    {
-      hit.rigidbody.AddForce(ray.direction * rigidbodyForce);
     }
   }
 

@@ -26,6 +26,7 @@ public class EnemyTests
     Assert.True(robot.alerted);
     Assert.True(robot.weapon.ammo < 60);
     Assert.True(game.player.isDead);
+    Assert.Equal(LayerMask.NameToLayer("Ignore Raycast"), game.player.gameObject.layer);
     Assert.True(robot.transform.position.z < 22);
   }
 
@@ -70,6 +71,10 @@ public class EnemyTests
     Assert.Null(robot.weapon);
     Assert.InRange(Main.slowmotionTime, 1.3f, 1.5f);
     Assert.True(Time.timeScale < 0.8f);
+    // The player's death ends the slow motion at once.
+    game.player.Die();
+    game.Play("1");
+    Assert.Equal(1f, Time.timeScale);
   }
 
   [Fact]

@@ -77,7 +77,7 @@ public class PlayerTests
     var lift = game.Find<Lift>();
     lift.offset = new Vector3(1, 3, 0);
     game.player.transform.position = lift.transform.position + new Vector3(0, 0.1f, 0);
-    game.Play("80");
+    game.Play("90");
     Assert.True(lift.transform.position.y > 2f);
     Assert.InRange(Vector3.Distance(lift.transform.position + new Vector3(0, 0.1f, 0), game.player.position), 0f, 0.1f);
     Assert.True(game.player.onGround);

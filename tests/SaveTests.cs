@@ -9,12 +9,15 @@ public class SaveTests
   // The looping sounds of this level: other tests may leave sounds kept between levels.
   static string[] Loops(Game game) { return game.FindAll<SoundInstance>().Where(s => s.GetComponent<AudioSource>().loop).Select(s => s.GetComponent<AudioSource>().clip.name).ToArray(); }
 
+  // Around the shelf on the left, into the pit.
+  static readonly string[] IntoThePit = { "W 15", "A 40", "S 30" };
+
   static bool Near(Vector3 a, Vector3 b, float within = 0.2f) { return Vector3.Distance(a, b) < within; }
 
   [Fact]
   public void PitKillsWithDeathCameraGlitchNoiseAndRetryPrompt()
   {
-    var game = new Game().Play("A 45");
+    var game = new Game().Play(IntoThePit);
     Camera cam = game.player.cam;
     Assert.True(game.player.isDead);
     Assert.True(cam.GetComponent<GlitchEffect>().enabled && cam.GetComponent<NoiseAndGrain>().enabled);
@@ -25,19 +28,11 @@ public class SaveTests
   }
 
   [Fact]
-  public void RobotBulletKillsThePlayerAndTakesHimOutOfRaycasts()
-  {
-    var game = new Game().Play("E", "90");
-    Assert.True(game.player.isDead);
-    Assert.Equal(LayerMask.NameToLayer("Ignore Raycast"), game.player.gameObject.layer);
-  }
-
-  [Fact]
   public void RetryWithoutSaveRestartsTheLevel()
   {
     var game = new Game();
     Player first = game.player;
-    game.Play("R", "A 45");
+    game.Play("R").Play(IntoThePit);
     Assert.Same(first, game.player);
     game.Play("R", "1");
     Assert.NotSame(first, game.player);
@@ -48,39 +43,21 @@ public class SaveTests
     Assert.False(File.Exists(Path.Combine(game.dataPath, "save0.sav")));
   }
 
-  [Fact]
-  public void RetryLoadsTheConsoleSaveWithHeldWeaponAndDoorAndTheConsoleStaysGone()
-  {
-    var game = new Game().Turn(-90).Play("E").Turn(90).Play("Mouse0 20", "E", "1");
-    int ammo = game.player.weapon.ammo;
-    game.Play("A 45", "30", "R", "1");
-    Assert.False(game.player.isDead);
-    Assert.Equal(ammo, Assert.IsType<Pistol>(game.player.weapon).ammo);
-    Assert.True(Near(new Vector3(0, 0, -8), game.player.transform.position));
-    Assert.False(game.door.isLocked);
-    Assert.True(game.door.alwaysOpen);
-    Assert.Equal("RoomB-Checkpoint", Assert.Single(game.FindAll<UseTrigger>()).uniqueId);
-    Assert.Single(game.FindAll<Shotgun>());
-    Assert.Single(game.FindAll<GlassObject>());
-    Assert.Empty(game.FindAll<Robot>());
-    Assert.True(Map.instance.enemySpawners[0] != null);
-  }
-
   static string State(Game game)
   {
     Robot robot = game.Find<Robot>();
     return string.Join(" ", game.FindAll<Bullet>().Select(b => b.transform.position + "" + b.velocity))
       + string.Join(" ", Main.entities.Where(e => !(e is Weapon w && w.owner != null)).Select(e => e.GetType().Name + e.transform.position))
-      + game.door.transform.position + robot.health + robot.alerted + robot.weapon.GetType().Name + robot.weapon.ammo;
+      + game.door.transform.position + game.door.isLocked + game.player.weapon.GetType().Name + game.player.weapon.ammo + robot.health + robot.alerted + robot.weapon.GetType().Name + robot.weapon.ammo;
   }
 
   [Fact]
   public void CheckpointSaveBringsBackTheRobotEntitiesAndBulletsInFlight()
   {
-    var game = new Game();
-    // God mode: the robot's bullets fly on past the player, to the checkpoint console.
+    var game = new Game().Turn(-90).Play("E").Turn(90);
+    // God mode: the robot's bullets fly on past the player; the save is taken while a burst flies.
     game.player.godMode = true;
-    game.Play("E", "W 125");
+    game.Play("E", "W 125", "45");
     game.Find<Robot>().health = 2;
     game.Play("E");
     string saved = State(game);
@@ -91,8 +68,22 @@ public class SaveTests
     game.Play("R", "1");
     Assert.NotEmpty(game.FindAll<Bullet>());
     Assert.Empty(game.FindAll<GlassObject>());
+    Assert.Empty(game.FindAll<UseTrigger>());
     Assert.Equal(saved, State(game));
     Assert.True(Near(robot, game.Find<Robot>().transform.position) && Near(player, game.player.transform.position));
+  }
+
+  [Fact]
+  public void DroidBulletsKeepTheirDamageThroughASave()
+  {
+    var game = new Game().Play("D 30");
+    game.Find<Droid>().activated = true;
+    game.Play("2");
+    Main.instance.SaveGame(0);
+    game.player.Die();
+    game.Play("R", "1");
+    Assert.NotEmpty(game.FindAll<Bullet>());
+    Assert.All(game.FindAll<Bullet>(), b => Assert.Equal(1.5f, b.damage));
   }
 
   static Vector3[] Ragdoll(Game game) { return game.Find<Robot>().skeleton.bones.Where(b => b.rigidbody != null).Select(b => b.rigidbody.position).ToArray(); }

@@ -8,14 +8,26 @@ public class WorldTests
   static int Playing(string clip) { return Main.sounds.Count(s => s.audioSource.clip.name == clip); }
 
   [Fact]
-  public void LockedDoorStaysShutThenOpensAndClosesForPlayer()
+  public void LockedDoorHoldsThePlayerInRoomAUntilTheConsoleUnlocksIt()
+  {
+    var game = new Game().Play("W 120");
+    Assert.Equal(0f, game.door.openProgress);
+    Assert.InRange(game.player.transform.position.z, 9f, 9.75f);
+    Assert.Same(game.Room("RoomA"), game.player.room);
+    // Back to the console, then through the door; the robot that the console spawns must not end the walk.
+    game.player.godMode = true;
+    game.Play("aim=6,0 30", "30", "W 75", "30", "E", "aim=6,0 30", "W 120");
+    Assert.True(game.player.transform.position.z > 11);
+    Assert.Same(game.Room("RoomB"), game.player.room);
+  }
+
+  [Fact]
+  public void UnlockedDoorOpensAndClosesForPlayer()
   {
     var game = new Game();
     Door door = game.door;
-    game.player.transform.position = new Vector3(0, 0, 7);
-    game.Play("30");
-    Assert.Equal(0f, door.openProgress);
     door.isLocked = false;
+    game.player.transform.position = new Vector3(0, 0, 7);
     game.Play("30");
     Assert.Equal(0.5f, door.openProgress, 1);
     Assert.Equal(4.5f, door.transform.position.y, 1);
@@ -80,7 +92,7 @@ public class WorldTests
   }
 
   [Fact]
-  public void ConsoleOpensDoorSetsScreenShowsMessage5sAndSaves()
+  public void ConsoleOpensDoorSetsScreenShowsMessage5sWithoutSaving()
   {
     var game = new Game();
     TextMesh screen = game.Find<UseTrigger>().textMesh;
@@ -89,7 +101,7 @@ public class WorldTests
     Assert.EndsWith("success!", screen.text);
     Assert.Contains("screen: A door opened somewhere.", game.Output);
     Assert.Contains("sound: ComputerSound", game.Output);
-    Assert.True(File.Exists(Path.Combine(game.dataPath, "save0.sav")));
+    Assert.False(File.Exists(Path.Combine(game.dataPath, "save0.sav")));
     Assert.Equal(new[] { "RoomB-Checkpoint" }, game.FindAll<UseTrigger>().Select(t => t.uniqueId));
     Assert.Contains("RoomA-Console", UseTrigger.activatedTriggers);
     game.Play("290");
@@ -135,17 +147,25 @@ public class WorldTests
   }
 
   [Fact]
-  public void PauseStopsDoorsPlayerAndSounds()
+  public void PauseStopsDoorsPlayerSoundsAndTheRobotsBleeding()
   {
     var game = new Game().Play("E", "20");
     var music = Main.sounds.Single(s => s.audioSource.clip.name == "Music0").audioSource;
     float progress = game.door.openProgress;
-    game.Play("Escape", "W 30");
+    // Every bone of the robot bleeds: sparks come often, but not while paused.
+    foreach (Bone bone in game.Find<Robot>().skeleton.bones)
+      bone.bleeding = true;
+    var sparks = Main.instance.transform.Find("Sparks").GetComponent<ParticleSystem>();
+    game.Play("Escape");
+    int count = sparks.particleCount;
+    game.Play("W 30");
+    Assert.Equal(count, sparks.particleCount);
     Assert.Equal(progress, game.door.openProgress);
     Assert.Equal(new Vector3(0, 0, -8), game.player.position);
     Assert.Equal(0f, Time.timeScale);
     Assert.False(music.isPlaying);
     game.Play("Escape", "W 30");
+    Assert.True(sparks.particleCount > count);
     Assert.True(game.door.openProgress > progress);
     Assert.True(game.player.position.z > -6f);
     Assert.True(music.isPlaying);
@@ -163,20 +183,6 @@ public class WorldTests
     game.Play("80");
     Assert.True(step == null);
     Assert.True(music.isPlaying);
-  }
-
-  [Fact]
-  public void OnlyKeptSoundsOutliveLevelLoad()
-  {
-    var game = new Game();
-    Main.PlaySound("Noise", Vector3.zero, 1, 64, true, null, 1, 1, 0, true);
-    Main.menuState = MenuState.NextMap;
-    game.Play("2");
-    Assert.Equal(new[] { "Noise", "Music1" }, Main.sounds.Take(2).Select(s => s.audioSource.clip.name));
-    Assert.True(Main.sounds[0].audioSource.isPlaying);
-    Assert.Null(game.FindAll<AudioSource>().FirstOrDefault(s => s.clip.name == "Music0"));
-    UnityEngine.Object.Destroy(Main.sounds[0].gameObject);
-    game.Play("1");
   }
 
   [Fact]

@@ -13,6 +13,7 @@ namespace UnityEngine
     internal static List<GameObject> objects = new List<GameObject>();
     internal static List<Object> destroyQueue = new List<Object>();
     internal static bool building;
+    static float fixedLag;
     static Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
     internal static void Register(GameObject go) { objects.Add(go); }
@@ -81,8 +82,12 @@ namespace UnityEngine
       var components = Live().ToList();
       var behaviours = components.OfType<MonoBehaviour>().ToList();
       Run(behaviours, "Start", b => !b.started && (b.started = true));
-      Run(behaviours, "FixedUpdate");
-      Physics.Simulate(Time.deltaTime);
+      // Fixed steps of fixedDeltaTime of scaled time, as many as this frame's share: none while the time scale is 0.
+      for (fixedLag += Time.deltaTime; Time.fixedDeltaTime > 0f && fixedLag >= Time.fixedDeltaTime; fixedLag -= Time.fixedDeltaTime)
+      {
+        Run(behaviours, "FixedUpdate");
+        Physics.Simulate(Time.fixedDeltaTime);
+      }
       foreach (Component c in components)
         if (!c.destroyed && c.gameObject.activeInHierarchy)
           c.OnFrame();
@@ -90,6 +95,7 @@ namespace UnityEngine
       Run(behaviours, "LateUpdate");
       Run(behaviours, "OnAnimatorIK", b => b.GetComponent<Animator>() is Animator a && a.enabled);
       GUI.labels.Clear();
+      GUI.textures.Clear();
       Run(behaviours, "OnGUI");
       ProcessDestroys();
       LoadPendingScene();
@@ -264,10 +270,12 @@ namespace UnityEngine
   {
     // The labels drawn this frame: the screen's text, for the host to read.
     public static List<string> labels = new List<string>();
+    // The textures drawn this frame, likewise.
+    public static List<Texture> textures = new List<Texture>();
     public static Color color = Color.white;
     public static GUISkin skin = new GUISkin();
     public static void Label(Rect position, string text) { labels.Add(text); }
-    public static void DrawTexture(Rect position, Texture image) { }
+    public static void DrawTexture(Rect position, Texture image) { textures.Add(image); }
   }
 
   public struct LayerMask

@@ -204,10 +204,8 @@ namespace UnityEngine
     {
         public Vector3 center;
         public float height = 2f, radius = 0.5f, stepOffset = 0.3f;
-        Vector3 lastVelocity;
-        public bool isGrounded => false;
-        public CollisionFlags collisionFlags => CollisionFlags.None;
-        public Vector3 velocity => lastVelocity;
+        public bool isGrounded => (collisionFlags & CollisionFlags.Below) != 0;
+        public CollisionFlags collisionFlags { get; private set; }
 
         // The capsule stands along world Y; lossyScale.x scales the radius, lossyScale.y the height.
         internal override bool GetCapsule(out Vector3 a, out Vector3 b, out float r)
@@ -220,15 +218,29 @@ namespace UnityEngine
             return true;
         }
 
-        // Moves without any collision response, then reports the triggers it came into.
+        // Moves until the capsule meets a solid of the world's layers (Default, Static, Dynamic; not other characters),
+        // then slides along it with what is left, in a few passes; then reports the triggers it came into.
         public CollisionFlags Move(Vector3 motion)
         {
             if (!enabled || !gameObject.activeInHierarchy) return CollisionFlags.None;
-            transform.position += motion;
-            lastVelocity = Time.deltaTime > 0f ? motion / Time.deltaTime : Vector3.zero;
+            collisionFlags = CollisionFlags.None;
+            for (int pass = 0; pass < 3 && motion.sqrMagnitude > 0f; pass++)
+            {
+                if (!Physics.CapsuleCast(this, motion, out RaycastHit hit))
+                {
+                    transform.position += motion;
+                    break;
+                }
+                float len = motion.magnitude, moved = Mathf.Max(0f, hit.distance - Physics.Skin);
+                Vector3 dir = motion / len;
+                transform.position += dir * moved;
+                collisionFlags |= hit.normal.y > 0.5f ? CollisionFlags.Below : hit.normal.y < -0.5f ? CollisionFlags.Above : CollisionFlags.Sides;
+                motion = dir * (len - moved);
+                motion -= hit.normal * Mathf.Min(0f, Vector3.Dot(motion, hit.normal));
+            }
             Vector3 c = transform.TransformPoint(center), up = Vector3.up * (height * Mathf.Abs(transform.lossyScale.y) * 0.5f);
             Physics.UpdateTriggers(this, this, new[] { c, c - up, c + up });
-            return CollisionFlags.None;
+            return collisionFlags;
         }
     }
 
@@ -267,7 +279,7 @@ namespace UnityEngine
     {
         public const int DefaultRaycastLayers = -5, AllLayers = -1;
         public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
-        const float Skin = 0.01f;
+        internal const float Skin = 0.01f;
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Cast(ray.origin, ray.direction, 0f, maxDistance, layerMask, queryTriggerInteraction, null, null, out hitInfo);
@@ -305,6 +317,23 @@ namespace UnityEngine
                 h.collider = c;
                 all?.Add(h);
                 if (!any || h.distance < hit.distance) { hit = h; any = true; }
+            }
+            return any;
+        }
+
+        // The controller's capsule swept along the motion as spheres spaced at most a radius apart, each a skin smaller
+        // than the capsule so that a surface it rests on is no hit: the nearest surface of the world's layers met.
+        internal static bool CapsuleCast(CharacterController controller, Vector3 motion, out RaycastHit hit)
+        {
+            hit = default;
+            controller.GetCapsule(out var a, out var b, out var r);
+            int spheres = (int)Math.Ceiling((b - a).magnitude / r), mask = LayerMask.GetMask("Default", "Static", "Dynamic");
+            bool any = false;
+            for (int i = 0; i <= spheres; i++)
+            {
+                Vector3 o = spheres == 0 ? a : Vector3.Lerp(a, b, (float)i / spheres);
+                if (Cast(o, motion, r - Skin, motion.magnitude + Skin, mask, QueryTriggerInteraction.Ignore, c => c is CharacterController, null, out var h)
+                    && (!any || h.distance < hit.distance)) { hit = h; any = true; }
             }
             return any;
         }
