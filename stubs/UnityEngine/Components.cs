@@ -4,10 +4,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-    public enum ReflectionProbeMode { Baked, Realtime, Custom }
-    public enum ReflectionProbeRefreshMode { OnAwake, EveryFrame, ViaScripting }
-    public enum ReflectionProbeTimeSlicingMode { AllFacesAtOnce, IndividualFaces, NoTimeSlicing }
+    public enum ShadowCastingMode { Off, On }
+    public enum ReflectionProbeMode { Realtime }
+    public enum ReflectionProbeRefreshMode { EveryFrame, ViaScripting }
+    public enum ReflectionProbeTimeSlicingMode { NoTimeSlicing }
 }
 
 namespace UnityEngine
@@ -18,7 +18,6 @@ namespace UnityEngine
         internal Renderer instanceOf;
         public Material() { }
         public Material(Material source) { name = source.name; P = new Dictionary<string, object>(source.P); }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Color GetColor(string name) => P.TryGetValue(name, out var o) ? (o is Vector4 v ? new Color(v.x, v.y, v.z, v.w) : (Color)o) : Color.black;
         public void SetColor(string name, Color c) => P[name] = c;
         public Vector4 GetVector(string name) => P.TryGetValue(name, out var o) ? (o is Color c ? new Vector4(c.r, c.g, c.b, c.a) : (Vector4)o) : Vector4.zero;
@@ -45,7 +44,6 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh;
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 
     public class Renderer : Component
@@ -68,12 +66,10 @@ namespace UnityEngine
                         sharedMaterials[i] = new Material(sharedMaterials[i]) { instanceOf = this, name = sharedMaterials[i].name + " (Instance)" };
                 return sharedMaterials;
             }
-            set => sharedMaterials = value ?? new Material[0];
         }
         public Material material
         {
             get { if (sharedMaterial == null) sharedMaterial = new Material { instanceOf = this }; return materials[0]; }
-            set => sharedMaterial = value;
         }
         internal virtual Bounds? LocalBounds() { var f = GetComponent<MeshFilter>(); return f != null && f.sharedMesh != null ? f.sharedMesh.bounds : (Bounds?)null; }
         public Bounds bounds { get { Bounds? lb = LocalBounds(); return lb == null ? new Bounds(transform.position, Vector3.zero) : Physics.WorldBounds(transform, lb.Value); } }
@@ -99,13 +95,12 @@ namespace UnityEngine
 
     public class TrailRenderer : Renderer
     {
-        public float time = 5f;
         public void Clear() { }
     }
 
     public class TextMesh : Component { public string text = ""; }
 
-    public enum LightType { Spot, Directional, Point, Area }
+    public enum LightType { Point }
 
     public class Light : Behaviour
     {
@@ -124,19 +119,6 @@ namespace UnityEngine
             Vector3 d = transform.TransformDirection(new Vector3((2f * p.x - 1f) * tan * aspect, (2f * p.y - 1f) * tan, 1f));
             return new Ray(transform.position, d.normalized);
         }
-        public static Camera main
-        {
-            get
-            {
-                Camera first = null;
-                foreach (var c in FindObjectsOfType<Camera>())
-                {
-                    if (first == null) first = c;
-                    if (c.enabled && c.gameObject.tag == "MainCamera") return c;
-                }
-                return first;
-            }
-        }
     }
 
     public class ReflectionProbe : Behaviour
@@ -150,11 +132,10 @@ namespace UnityEngine
     {
         public struct EmitParams
         {
-            public Vector3 position, velocity;
+            public Vector3 position;
         }
         public int particleCount;
         public Vector3 lastEmitPosition;
-        public void Emit(int count) { lastEmitPosition = transform.position; particleCount += count; }
         public void Emit(EmitParams p, int count) { lastEmitPosition = p.position; particleCount += count; }
     }
 
@@ -174,7 +155,6 @@ namespace UnityEngine
         bool playing, paused;
         public bool isPlaying => playing && !paused && clip != null;
         public void Play() { if (playing || (clip != null && time >= clip.length)) time = 0; playing = clip != null; paused = false; }
-        public void Stop() { playing = paused = false; time = 0; }
         public void Pause() => paused = true;
         public void UnPause() => paused = false;
         internal override void OnFrame()
@@ -187,7 +167,7 @@ namespace UnityEngine
         }
     }
 
-    public enum AvatarIKGoal { LeftFoot, RightFoot, LeftHand, RightHand }
+    public enum AvatarIKGoal { RightHand }
 
     public class Animator : Behaviour
     {
@@ -211,8 +191,8 @@ namespace UnityEngine
         public float GetIKPositionWeight(AvatarIKGoal g) => ikPositionWeights[(int)g];
     }
 
-    public class Texture : Object { public int width, height; }
-    public class Texture2D : Texture { public Texture2D(int width, int height) { this.width = width; this.height = height; } }
+    public class Texture : Object { }
+    public class Texture2D : Texture { public Texture2D(int width, int height) { } }
 
     public class Gizmos
     {
@@ -220,7 +200,6 @@ namespace UnityEngine
         public static Color color = Color.white;
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
         public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Vector3 scale) { }
-        public static void DrawLine(Vector3 from, Vector3 to) { }
     }
 }
 
@@ -233,7 +212,7 @@ namespace UnityEngine.AI
         public bool isStopped;
         Vector3 target;
         bool hasTarget;
-        public Vector3 destination { get => hasTarget ? target : transform.position; set => SetDestination(value); }
+        public Vector3 destination { get => hasTarget ? target : transform.position; }
         public bool SetDestination(Vector3 p) { target = p; hasTarget = true; return true; }
         public void Stop() => isStopped = true;
         public void Resume() => isStopped = false;

@@ -162,7 +162,6 @@ namespace UnityEngine
   public static class Time
   {
     public static float unscaledDeltaTime, time, unscaledTime, timeScale = 1, fixedDeltaTime = 0.02f;
-    public static int frameCount;
     // Follows timeScale at once, so a script that resumes the game moves this very frame.
     public static float deltaTime { get { return unscaledDeltaTime * timeScale; } }
 
@@ -171,7 +170,6 @@ namespace UnityEngine
       unscaledDeltaTime = dt;
       unscaledTime += dt;
       time += deltaTime;
-      frameCount++;
     }
   }
 
@@ -273,9 +271,6 @@ namespace UnityEngine
   public struct LayerMask
   {
     static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Static", "Dynamic", "Trigger", "Weapon", "Player", "EnemyMesh", "Gibs", "Barrel", "Viewmodel" };
-    public int value;
-    public static implicit operator int(LayerMask mask) { return mask.value; }
-    public static implicit operator LayerMask(int value) { return new LayerMask { value = value }; }
     public static int NameToLayer(string layerName) { return Array.IndexOf(names, layerName); }
     public static int GetMask(params string[] layerNames) { return layerNames.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (mask, l) => mask | 1 << l); }
   }
@@ -283,14 +278,13 @@ namespace UnityEngine
   public class TextAsset : Object
   {
     public byte[] bytes;
-    public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
   }
 
   public static class Resources
   {
     static Dictionary<(string, Type), Object> loaded = new Dictionary<(string, Type), Object>();
 
-    // Loads from the Resources folder beside the game: a .bytes or .txt file as a TextAsset, a .prefab placeholder as
+    // Loads from the Resources folder beside the game: a .bytes file as a TextAsset, a .prefab placeholder as
     // an empty GameObject template, any other file as a blank one-second AudioClip.
     public static T Load<T>(string path) where T : Object
     {
@@ -303,11 +297,11 @@ namespace UnityEngine
       foreach (string file in files)
       {
         string ext = Path.GetExtension(file);
-        if (typeof(T) == typeof(TextAsset) && (ext == ".bytes" || ext == ".txt"))
+        if (typeof(T) == typeof(TextAsset) && ext == ".bytes")
           asset = new TextAsset { name = name, bytes = File.ReadAllBytes(file) };
         else if (typeof(T) == typeof(GameObject) && ext == ".prefab")
           asset = Engine.Prefab(new GameObject(name));
-        else if (typeof(T) == typeof(AudioClip) && ext != ".bytes" && ext != ".txt" && ext != ".prefab")
+        else if (typeof(T) == typeof(AudioClip) && ext != ".bytes" && ext != ".prefab")
           asset = AudioClip.Create(name, 44100, 1, 44100, false);
       }
       loaded[(path, typeof(T))] = asset;
@@ -336,7 +330,6 @@ namespace UnityEngine.SceneManagement
   public struct Scene
   {
     public int buildIndex;
-    public string name;
   }
 
   public static class SceneManager
@@ -348,7 +341,6 @@ namespace UnityEngine.SceneManagement
     // The host registers each level as a builder that makes the scene's objects, with their fields set, in order.
     public static void Register(int buildIndex, string name, Action build) { scenes[buildIndex] = (name, build); }
     public static void LoadScene(int sceneBuildIndex) { pending = sceneBuildIndex; }
-    public static void LoadScene(string sceneName) { pending = scenes.First(s => s.Value.name == sceneName).Key; }
-    public static Scene GetActiveScene() { return new Scene { buildIndex = active, name = active >= 0 ? scenes[active].name : "" }; }
+    public static Scene GetActiveScene() { return new Scene { buildIndex = active }; }
   }
 }

@@ -11,34 +11,19 @@ public struct Vector2
     public float x, y;
     public Vector2(float x, float y) { this.x = x; this.y = y; }
     public static Vector2 zero => new Vector2(0, 0);
-    public static Vector2 one => new Vector2(1, 1);
-    public static Vector2 up => new Vector2(0, 1);
-    public static Vector2 down => new Vector2(0, -1);
-    public static Vector2 left => new Vector2(-1, 0);
-    public static Vector2 right => new Vector2(1, 0);
     public float sqrMagnitude => x * x + y * y;
     public float magnitude => MathF.Sqrt(x * x + y * y);
     public Vector2 normalized { get { var v = this; v.Normalize(); return v; } }
     public void Normalize() { float m = magnitude; this = m > 1e-5f ? this / m : zero; }
-    public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
-    public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
-    public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-    public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) => new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
     public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
     public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-    public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
-    public static Vector2 operator *(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
     public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-    public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
     public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
     public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 1e-10f;
     public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
-    public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-    public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
     public bool Equals(Vector2 o) => x == o.x && y == o.y;
     public override bool Equals(object o) => o is Vector2 v && Equals(v);
     public override int GetHashCode() => HashCode.Combine(x, y);
-    public override string ToString() => Mathf.Format("({0:F2}, {1:F2})", x, y);
 }
 
 public struct Vector3
@@ -47,11 +32,6 @@ public struct Vector3
     public float x, y, z;
     public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
     public Vector3(float x, float y) { this.x = x; this.y = y; z = 0; }
-    public float this[int i]
-    {
-        get => i switch { 0 => x, 1 => y, 2 => z, _ => throw new IndexOutOfRangeException("Invalid Vector3 index!") };
-        set { switch (i) { case 0: x = value; break; case 1: y = value; break; case 2: z = value; break; default: throw new IndexOutOfRangeException("Invalid Vector3 index!"); } }
-    }
     public static Vector3 zero => new Vector3(0, 0, 0);
     public static Vector3 one => new Vector3(1, 1, 1);
     public static Vector3 up => new Vector3(0, 1, 0);
@@ -97,21 +77,8 @@ public struct Vector4
 {
     public float x, y, z, w;
     public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-    public Vector4(float x, float y, float z) : this(x, y, z, 0) { }
     public static Vector4 zero => new Vector4(0, 0, 0, 0);
-    public float sqrMagnitude => Dot(this, this);
-    public float magnitude => MathF.Sqrt(Dot(this, this));
-    public Vector4 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
-    public void Normalize() => this = normalized;
-    public static float Dot(Vector4 a, Vector4 b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-    public static Vector4 operator +(Vector4 a, Vector4 b) => new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
-    public static Vector4 operator -(Vector4 a, Vector4 b) => new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
-    public static Vector4 operator *(Vector4 a, float d) => new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
-    public static Vector4 operator *(float d, Vector4 a) => a * d;
-    public static Vector4 operator /(Vector4 a, float d) => new Vector4(a.x / d, a.y / d, a.z / d, a.w / d);
     public static implicit operator Vector4(Vector3 v) => new Vector4(v.x, v.y, v.z, 0);
-    public static implicit operator Vector3(Vector4 v) => new Vector3(v.x, v.y, v.z);
-    public override string ToString() => Mathf.Format("({0:F2}, {1:F2}, {2:F2}, {3:F2})", x, y, z, w);
 }
 
 public struct Quaternion
@@ -149,7 +116,6 @@ public struct Quaternion
             double ez = 2 * Math.Atan2(cx * az - sx * ay, cx * aw + sx * ax);
             return new Vector3(Wrap(ex), Wrap(ey), Wrap(ez));
         }
-        set => this = Euler(value);
     }
     static float Wrap(double rad) { float a = (float)(rad * (180 / Math.PI) % 360); if (a < 0) a += 360f; return a >= 360f ? 0f : a; }
 
@@ -188,8 +154,6 @@ public struct Quaternion
     }
     public static Quaternion Inverse(Quaternion q) { float n = Dot(q, q); return n == 0 ? q : new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n); }
     public static Quaternion Normalize(Quaternion q) { float m = MathF.Sqrt(Dot(q, q)); return m < Mathf.Epsilon ? identity : new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m); }
-    public Quaternion normalized => Normalize(this);
-    public void Normalize() => this = Normalize(this);
     public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
     public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
     {
@@ -207,12 +171,6 @@ public struct Quaternion
         float tx = 2 * (q.y * v.z - q.z * v.y), ty = 2 * (q.z * v.x - q.x * v.z), tz = 2 * (q.x * v.y - q.y * v.x);
         return new Vector3(v.x + q.w * tx + q.y * tz - q.z * ty, v.y + q.w * ty + q.z * tx - q.x * tz, v.z + q.w * tz + q.x * ty - q.y * tx);
     }
-    public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
-    public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
-    public bool Equals(Quaternion o) => x == o.x && y == o.y && z == o.z && w == o.w;
-    public override bool Equals(object o) => o is Quaternion q && Equals(q);
-    public override int GetHashCode() => HashCode.Combine(x, y, z, w);
-    public override string ToString() => Mathf.Format("({0:F5}, {1:F5}, {2:F5}, {3:F5})", x, y, z, w);
 }
 
 // Column-vector convention like Unity: mRC is row R, column C; p' = M * p.
@@ -239,9 +197,6 @@ public struct Matrix4x4
     public Matrix4x4 inverse => Inverse(this);
     public static Matrix4x4 Inverse(Matrix4x4 m) => N.Matrix4x4.Invert(ToN(m), out var r) ? FromN(r) : zero;
     public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b) => FromN(ToN(a) * ToN(b));
-    public static Vector4 operator *(Matrix4x4 m, Vector4 v) => new Vector4(
-        m.m00 * v.x + m.m01 * v.y + m.m02 * v.z + m.m03 * v.w, m.m10 * v.x + m.m11 * v.y + m.m12 * v.z + m.m13 * v.w,
-        m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w, m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
     public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
         m00 * p.x + m01 * p.y + m02 * p.z + m03, m10 * p.x + m11 * p.y + m12 * p.z + m13, m20 * p.x + m21 * p.y + m22 * p.z + m23);
     public Vector3 MultiplyVector(Vector3 v) => new Vector3(
@@ -259,32 +214,13 @@ public struct Color
     public static Color yellow => new Color(1, 0.92156863f, 0.015686275f);
     public static Color Lerp(Color x, Color y, float t) => LerpUnclamped(x, y, Mathf.Clamp01(t));
     public static Color LerpUnclamped(Color x, Color y, float t) => new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
-    public static Color operator +(Color x, Color y) => new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
-    public static Color operator -(Color x, Color y) => new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a);
-    public static Color operator *(Color x, Color y) => new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a);
-    public static Color operator *(Color x, float d) => new Color(x.r * d, x.g * d, x.b * d, x.a * d);
-    public static Color operator *(float d, Color x) => x * d;
-    public static Color operator /(Color x, float d) => new Color(x.r / d, x.g / d, x.b / d, x.a / d);
-    public static bool operator ==(Color x, Color y) => ((Vector4)(x - y)).sqrMagnitude < 1e-10f;
-    public static bool operator !=(Color x, Color y) => !(x == y);
-    public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
-    public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
-    public bool Equals(Color o) => r == o.r && g == o.g && b == o.b && a == o.a;
-    public override bool Equals(object o) => o is Color c && Equals(c);
-    public override int GetHashCode() => HashCode.Combine(r, g, b, a);
-    public override string ToString() => Mathf.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
 }
 
 public static class Mathf
 {
-    public const float PI = MathF.PI, Infinity = float.PositiveInfinity, NegativeInfinity = float.NegativeInfinity;
+    public const float PI = MathF.PI, Infinity = float.PositiveInfinity;
     public const float Epsilon = float.Epsilon, Deg2Rad = MathF.PI / 180f, Rad2Deg = 180f / MathF.PI;
     public static float Sin(float f) => MathF.Sin(f);
-    public static float Cos(float f) => MathF.Cos(f);
-    public static float Tan(float f) => MathF.Tan(f);
-    public static float Asin(float f) => MathF.Asin(f);
-    public static float Acos(float f) => MathF.Acos(f);
-    public static float Atan2(float y, float x) => MathF.Atan2(y, x);
     public static float Sqrt(float f) => MathF.Sqrt(f);
     public static float Abs(float f) => MathF.Abs(f);
     public static int Abs(int i) => Math.Abs(i);
@@ -300,17 +236,10 @@ public static class Mathf
     public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
     public static float Clamp01(float v) => v < 0 ? 0 : v > 1 ? 1 : v;
     public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-    public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
     public static float Repeat(float t, float length) => Clamp(t - MathF.Floor(t / length) * length, 0, length);
-    public static float PingPong(float t, float length) { t = Repeat(t, length * 2); return length - MathF.Abs(t - length); }
     public static float DeltaAngle(float current, float target) { float d = Repeat(target - current, 360f); return d > 180f ? d - 360f : d; }
     public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
     public static float Round(float f) => MathF.Round(f);
-    public static float Floor(float f) => MathF.Floor(f);
-    public static float Pow(float f, float p) => MathF.Pow(f, p);
-    public static float Exp(float p) => MathF.Exp(p);
-    public static float Log(float f) => MathF.Log(f);
-    public static float Log(float f, float p) => MathF.Log(f, p);
     internal static string Format(string f, params object[] a) => string.Format(CultureInfo.InvariantCulture, f, a);
 }
 
@@ -318,9 +247,9 @@ public struct Bounds
 {
     public Vector3 center, extents;
     public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
-    public Vector3 size { get => extents * 2f; set => extents = value * 0.5f; }
-    public Vector3 min { get => center - extents; set => SetMinMax(value, max); }
-    public Vector3 max { get => center + extents; set => SetMinMax(min, value); }
+    public Vector3 size { get => extents * 2f; }
+    public Vector3 min { get => center - extents; }
+    public Vector3 max { get => center + extents; }
     public void SetMinMax(Vector3 min, Vector3 max) { extents = (max - min) * 0.5f; center = min + extents; }
     public bool Contains(Vector3 p)
     {
@@ -333,28 +262,18 @@ public struct Bounds
         return a0.x <= b1.x && a1.x >= b0.x && a0.y <= b1.y && a1.y >= b0.y && a0.z <= b1.z && a1.z >= b0.z;
     }
     public void Encapsulate(Vector3 p) => SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p));
-    public void Encapsulate(Bounds b) { Encapsulate(b.center - b.extents); Encapsulate(b.center + b.extents); }
-    public override string ToString() => $"Center: {center}, Extents: {extents}";
 }
 
 public struct Ray
 {
     Vector3 m_Origin, m_Direction;
     public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
-    public Vector3 origin { get => m_Origin; set => m_Origin = value; }
-    public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
-    public override string ToString() => $"Origin: {m_Origin}, Dir: {m_Direction}";
+    public Vector3 origin { get => m_Origin; }
+    public Vector3 direction { get => m_Direction; }
 }
 
 public struct Rect
 {
     public float x, y, width, height;
     public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-    public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
-    public float xMin => x;
-    public float yMin => y;
-    public float xMax => x + width;
-    public float yMax => y + height;
-    public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
-    public override string ToString() => Mathf.Format("(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
 }

@@ -18,7 +18,6 @@ namespace UnityEngine
       return aNull || bNull ? aNull && bNull : ReferenceEquals(a, b);
     }
     public static bool operator !=(Object a, Object b) { return !(a == b); }
-    public static implicit operator bool(Object o) { return o != null; }
     public override bool Equals(object o) { return ReferenceEquals(this, o) || o == null && destroyed; }
     public override int GetHashCode() { return base.GetHashCode(); }
     public override string ToString() { return name + " (" + GetType().Name + ")"; }
@@ -90,8 +89,6 @@ namespace UnityEngine
           f.SetValue(to, Remap(f.GetValue(from), map));
         }
       }
-      foreach (var (from, to) in pairs)
-        to.OnAdded();
       if (!Engine.building)
         Engine.Awake(root);
       return root;
@@ -158,15 +155,12 @@ namespace UnityEngine
   {
     public GameObject gameObject { get; internal set; }
     public Transform transform { get { return gameObject.transform; } }
-    public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
-    public new string name { get { return gameObject.name; } set { gameObject.name = value; } }
+    public string tag { get { return gameObject.tag; } }
+    public new string name { get { return gameObject.name; } }
     public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-    public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
-    public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
     public T GetComponentInParent<T>() { return gameObject.GetComponentInParent<T>(); }
     public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
     internal virtual void OnFrame() { }
-    internal virtual void OnAdded() { }
   }
 
   public class Behaviour : Component
@@ -190,7 +184,6 @@ namespace UnityEngine
     public int layer;
     public bool activeSelf { get; internal set; } = true;
 
-    public GameObject() : this("New Game Object") { }
     public GameObject(string name) : this(name, true) { }
 
     internal GameObject(string name, bool register)
@@ -202,7 +195,6 @@ namespace UnityEngine
     }
 
     public Transform transform { get { return (Transform)components[0]; } }
-    public GameObject gameObject { get { return this; } }
     public bool activeInHierarchy { get { return activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
     public void SetActive(bool value) { activeSelf = value; }
 
@@ -237,7 +229,6 @@ namespace UnityEngine
       var component = (Component)Activator.CreateInstance(type, true);
       component.gameObject = this;
       components.Add(component);
-      component.OnAdded();
       if (component is MonoBehaviour behaviour && !transform.root.gameObject.isPrefab && !Engine.building)
         Engine.Awake(behaviour);
       return component;
@@ -302,7 +293,6 @@ namespace UnityEngine
           yield return t;
     }
 
-    public Transform GetChild(int index) { return children[index]; }
     public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
     public Transform root { get { return parent == null ? this : parent.root; } }
 
