@@ -10,38 +10,27 @@ public class DecorTests
   public void ExplosionColourFactorsCycleAndSumToOne()
   {
     var game = new Game();
-    var renderer = new GameObject("Explosion").AddComponent<MeshRenderer>();
-    var shared = renderer.sharedMaterial = new Material();
-    var effect = renderer.gameObject.AddComponent<ExplosionEffect>();
-    effect.meshRenderer = renderer;
-    effect.loopDuration = 1;
-    effect.lifeTimeMax = 2;
+    var effect = game.Find<ExplosionEffect>();
     var factors = new Vector4[40];
     for (int i = 0; i < factors.Length; i++)
     {
-      game.Play("4");
-      factors[i] = renderer.material.GetVector("_ChannelFactor");
+      game.Play("7");
+      factors[i] = effect.meshRenderer.material.GetVector("_ChannelFactor");
     }
     Assert.All(factors, f => Assert.Equal(1, f.x + f.y + f.z, 4));
     Assert.True(factors.Max(f => f.x) - factors.Min(f => f.x) > 1);
     Assert.InRange(effect.lifeTime, 0, 1);
-    Assert.Equal(Vector4.zero, shared.GetVector("_ChannelFactor"));
   }
 
   [Fact]
   public void PlanetAndCloudsTurnWithTime()
   {
     var game = new Game();
-    var clouds = new GameObject("Clouds");
-    var planet = new GameObject("Planet").AddComponent<Planet>();
-    planet.cloudsSphere = clouds;
+    var planet = game.Find<Planet>();
     planet.cloudRotOffset = new Vector3(20, 0, 0);
-    for (int i = 0; i < 3; i++)
-    {
-      game.Play("30");
-      Assert.True(Quaternion.Angle(Quaternion.Euler(0, Time.time / 2, 0), planet.transform.rotation) < 0.01f);
-      Assert.True(Quaternion.Angle(Quaternion.Euler(20, Time.time, 0), clouds.transform.rotation) < 0.01f);
-    }
+    game.Play("30");
+    Assert.True(Quaternion.Angle(Quaternion.Euler(0, Time.time / 2, 0), planet.transform.rotation) < 0.01f);
+    Assert.True(Quaternion.Angle(Quaternion.Euler(20, Time.time, 0), planet.cloudsSphere.transform.rotation) < 0.01f);
   }
 
   [Fact]

@@ -6,7 +6,6 @@ namespace UnityEngine
 {
     public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
     public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
-    public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
 
     public struct RaycastHit
     {
@@ -47,10 +46,8 @@ namespace UnityEngine
         // The capsule (segment a-b grown by r) in world space, for capsule-shaped colliders.
         internal virtual bool GetCapsule(out Vector3 a, out Vector3 b, out float r) { a = b = Vector3.zero; r = 0; return false; }
 
-        internal virtual bool Contains(Vector3 p)
-        {
-            return GetCapsule(out var a, out var b, out var r) && (p - Physics.ClosestOnSegment(p, a, b)).sqrMagnitude <= r * r;
-        }
+        // Whether a trigger holds the point: only box colliders are triggers.
+        internal virtual bool Contains(Vector3 p) { return false; }
 
         // A sphere of radius r (0 for a ray) moved from o along the unit direction d; fills distance, point, normal.
         // No hit when the sphere starts inside the shape, as in Unity.
@@ -130,13 +127,6 @@ namespace UnityEngine
 
         public override Bounds bounds => sharedMesh == null ? new Bounds(transform.position, Vector3.zero) : Physics.WorldBounds(transform, sharedMesh.bounds);
 
-        internal override bool Contains(Vector3 p)
-        {
-            if (sharedMesh == null) return false;
-            var b = bounds; Vector3 mn = b.min, mx = b.max;
-            return p.x >= mn.x && p.y >= mn.y && p.z >= mn.z && p.x <= mx.x && p.y <= mx.y && p.z <= mx.z;
-        }
-
         // Both faces of every triangle. A ray is tested in the mesh's local space (the ray parameter is the same there);
         // a sphere cast in world space takes the first touch of a face or of an edge.
         internal override bool Cast(Vector3 o, Vector3 d, float r, ref RaycastHit hit)
@@ -185,7 +175,6 @@ namespace UnityEngine
             }
             if (bi < 0) return false;
             Vector3 ta = w[tris[bi]], tb = w[tris[bi + 1]], tc = w[tris[bi + 2]];
-            Physics.Barycentric(bp, ta, tb, tc, out float bu, out float bv);
             if (r <= 0f)
             {
                 bp = o + d * best;
@@ -193,9 +182,6 @@ namespace UnityEngine
                 if (Vector3.Dot(bn, d) > 0f) bn = -bn;
             }
             hit.distance = best; hit.normal = bn; hit.point = bp; hit.triangleIndex = bi / 3;
-            var uv = sharedMesh.uv;
-            if (uv != null && uv.Length == v.Length)
-                hit.textureCoord = uv[tris[bi]] * (1f - bu - bv) + uv[tris[bi + 1]] * bu + uv[tris[bi + 2]] * bv;
             return true;
         }
     }
@@ -255,19 +241,10 @@ namespace UnityEngine
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
-        public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
-        {
-            switch (mode)
-            {
-                case ForceMode.Force: force += f; break;
-                case ForceMode.Acceleration: force += f * mass; break;
-                case ForceMode.Impulse: velocity += f / mass; break;
-                case ForceMode.VelocityChange: velocity += f; break;
-            }
-        }
+        public void AddForce(Vector3 f) { force += f; }
 
         // Linear part only: no torque.
-        public void AddForceAtPosition(Vector3 f, Vector3 position, ForceMode mode = ForceMode.Force) => AddForce(f, mode);
+        public void AddForceAtPosition(Vector3 f, Vector3 position) => AddForce(f);
     }
 
     public class CharacterJoint : Component
@@ -281,18 +258,12 @@ namespace UnityEngine
         public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
         internal const float Skin = 0.01f;
 
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Cast(ray.origin, ray.direction, 0f, maxDistance, layerMask, queryTriggerInteraction, null, null, out hitInfo);
-
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             var all = new List<RaycastHit>();
             Cast(ray.origin, ray.direction, 0f, maxDistance, layerMask, queryTriggerInteraction, null, all, out _);
             return all.ToArray();
         }
-
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Cast(ray.origin, ray.direction, radius, maxDistance, layerMask, queryTriggerInteraction, null, null, out hitInfo);
 
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
