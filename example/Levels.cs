@@ -267,8 +267,9 @@ public static class Levels
     map.spawnedEnemies = new Mob[1];
     MakePlayer(new Vector3(0, 0, -8));
 
-    // Room A: the console ahead, a pistol on a shelf to the left and a shotgun to the right, the lift further right,
-    // the pit further left, the glass pane behind.
+    // Room A: the console ahead, a pistol on a shelf to the left and a shotgun to the right, the lift further right
+    // (its top level with the floor), the pit further left, the glass pane behind. The console doesn't save: its save
+    // would come before the robot spawns, and no spawner's state is saved, so a retry would bring no robot.
     UseTrigger use = Console("Console", new Vector3(0, 1.8f, -6), a.transform);
     use.saveOnUse = false;
     use.doorsToOpen = new[] { door };
