@@ -174,9 +174,9 @@ namespace UnityEngine
                 }
             }
             if (bi < 0) return false;
-            Vector3 ta = w[tris[bi]], tb = w[tris[bi + 1]], tc = w[tris[bi + 2]];
             if (r <= 0f)
             {
+                Vector3 ta = w[tris[bi]], tb = w[tris[bi + 1]], tc = w[tris[bi + 2]];
                 bp = o + d * best;
                 bn = Vector3.Cross(transform.TransformPoint(tb) - transform.TransformPoint(ta), transform.TransformPoint(tc) - transform.TransformPoint(ta)).normalized;
                 if (Vector3.Dot(bn, d) > 0f) bn = -bn;
@@ -257,6 +257,8 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = -5, AllLayers = -1;
         public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
         internal const float Skin = 0.01f;
+        // The layers a character controller collides with: floors, walls, doors and lifts.
+        static readonly int WorldLayers = LayerMask.GetMask("Default", "Static", "Dynamic");
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
@@ -298,12 +300,12 @@ namespace UnityEngine
         {
             hit = default;
             controller.GetCapsule(out var a, out var b, out var r);
-            int spheres = (int)Math.Ceiling((b - a).magnitude / r), mask = LayerMask.GetMask("Default", "Static", "Dynamic");
+            int spheres = (int)Math.Ceiling((b - a).magnitude / r);
             bool any = false;
             for (int i = 0; i <= spheres; i++)
             {
                 Vector3 o = spheres == 0 ? a : Vector3.Lerp(a, b, (float)i / spheres);
-                if (Cast(o, motion, r - Skin, motion.magnitude + Skin, mask, QueryTriggerInteraction.Ignore, c => c is CharacterController, null, out var h)
+                if (Cast(o, motion, r - Skin, motion.magnitude + Skin, WorldLayers, QueryTriggerInteraction.Ignore, c => c is CharacterController, null, out var h)
                     && (!any || h.distance < hit.distance)) { hit = h; any = true; }
             }
             return any;
