@@ -430,7 +430,7 @@ public class Main : MonoBehaviour
 
   /// <summary>
   /// Layout: level, player, map, the loose entities (weapon flag, weaponId or prefabId, their
-  /// data), then the projectiles in flight (typeId, their data).
+  /// data), the projectiles in flight (typeId, their data), then the used consoles' ids.
   /// </summary>
   public void SaveGame(int slot)
   {
@@ -467,6 +467,9 @@ public class Main : MonoBehaviour
         writer.Write(projectiles[i].typeId);
         projectiles[i].Save(writer);
       }
+
+      writer.Write(UseTrigger.activatedTriggers.Count);
+      UseTrigger.activatedTriggers.ForEach(writer.Write);
     }
   }
 
@@ -482,6 +485,7 @@ public class Main : MonoBehaviour
     }
     else
     {
+      UseTrigger.activatedTriggers.Clear();
       SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex);
     }
   }
@@ -528,6 +532,12 @@ public class Main : MonoBehaviour
       for (int i = 0; i < count; i++)
       {
         Instantiate(projectileTypes[reader.ReadInt32()]).Load(reader);
+      }
+
+      UseTrigger.activatedTriggers.Clear();
+      for (count = reader.ReadInt32(); count > 0; count--)
+      {
+        UseTrigger.activatedTriggers.Add(reader.ReadString());
       }
     }
     saveToLoad = null;

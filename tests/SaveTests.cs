@@ -32,7 +32,7 @@ public class SaveTests
   {
     var game = new Game();
     Player first = game.player;
-    game.Play("R").Play(IntoThePit);
+    game.Play("R", "E").Play(IntoThePit);
     Assert.Same(first, game.player);
     game.Play("R", "1");
     Assert.NotSame(first, game.player);
@@ -41,6 +41,8 @@ public class SaveTests
     Assert.Equal(new[] { "Music0" }, Loops(game));
     Assert.True(game.door.isLocked);
     Assert.False(File.Exists(Path.Combine(game.dataPath, "save0.sav")));
+    game.Play("E", "1");
+    Assert.False(game.door.isLocked);
   }
 
   static string State(Game game)
@@ -63,12 +65,17 @@ public class SaveTests
     string saved = State(game);
     Vector3 robot = game.Find<Robot>().transform.position, player = game.player.transform.position;
     game.Play("1");
+    string[] used = UseTrigger.activatedTriggers.ToArray();
+    // As a later run of the program has it.
+    UseTrigger.activatedTriggers.Clear();
     game.player.godMode = false;
     game.player.Die();
     game.Play("R", "1");
     Assert.NotEmpty(game.FindAll<Bullet>());
     Assert.Empty(game.FindAll<GlassObject>());
     Assert.Empty(game.FindAll<UseTrigger>());
+    Assert.Equal(new[] { "RoomA-Console", "RoomB-Checkpoint" }, used);
+    Assert.Equal(used, UseTrigger.activatedTriggers);
     Assert.Equal(saved, State(game));
     Assert.True(Near(robot, game.Find<Robot>().transform.position) && Near(player, game.player.transform.position));
   }
