@@ -11,8 +11,8 @@ public static class Levels
 {
   public static void Register()
   {
-    SceneManager.Register(0, "Level0", Level0);
-    SceneManager.Register(1, "Level1", Level1);
+    SceneManager.Register(0, Level0);
+    SceneManager.Register(1, Level1);
   }
 
   static GameObject Make(string name, Vector3 position, Transform parent = null, string tag = "Untagged", string layer = "Default")

@@ -334,7 +334,7 @@ public class Main : MonoBehaviour
 
   /// <summary>
   /// Raycast that also skips owner and damages what it hits: hittable.OnHit, whose answer becomes
-  /// hit.solid, or else a push on the hit rigidbody. True when something was hit.
+  /// hit.solid. True when something was hit.
   /// </summary>
   public static bool DamageRaycast(Ray ray, out RayHitInfo hit, float distance, GameObject owner, string[] layers, GameObject[] ignoredObjects, DamageType damageType, float damage, float rigidbodyForce, bool ignoreTriggers = false)
   {

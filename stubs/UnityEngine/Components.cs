@@ -85,11 +85,11 @@ namespace UnityEngine
         internal override Bounds? LocalBounds() => localBounds;
         public void BakeMesh(Mesh m)
         {
-            Mesh s = sharedMesh;
-            m.vertices = s == null ? new Vector3[0] : (Vector3[])s.vertices.Clone();
-            m.triangles = s == null ? new int[0] : (int[])s.triangles.Clone();
-            m.uv = s == null ? new Vector2[0] : (Vector2[])s.uv.Clone();
-            m.normals = s == null ? new Vector3[0] : (Vector3[])s.normals.Clone();
+            Mesh s = sharedMesh ?? new Mesh();
+            m.vertices = (Vector3[])s.vertices.Clone();
+            m.triangles = (int[])s.triangles.Clone();
+            m.uv = (Vector2[])s.uv.Clone();
+            m.normals = (Vector3[])s.normals.Clone();
         }
     }
 

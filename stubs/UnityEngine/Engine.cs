@@ -152,7 +152,7 @@ namespace UnityEngine
       building = true;
       try
       {
-        SceneManager.scenes[index.Value].build();
+        SceneManager.scenes[index.Value]();
       }
       finally
       {
@@ -342,12 +342,12 @@ namespace UnityEngine.SceneManagement
 
   public static class SceneManager
   {
-    internal static Dictionary<int, (string name, Action build)> scenes = new Dictionary<int, (string, Action)>();
+    internal static Dictionary<int, Action> scenes = new Dictionary<int, Action>();
     internal static int? pending;
     internal static int active = -1;
 
     // The host registers each level as a builder that makes the scene's objects, with their fields set, in order.
-    public static void Register(int buildIndex, string name, Action build) { scenes[buildIndex] = (name, build); }
+    public static void Register(int buildIndex, Action build) { scenes[buildIndex] = build; }
     public static void LoadScene(int sceneBuildIndex) { pending = sceneBuildIndex; }
     public static Scene GetActiveScene() { return new Scene { buildIndex = active }; }
   }

@@ -262,9 +262,7 @@ namespace UnityEngine
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            var all = new List<RaycastHit>();
-            Cast(ray.origin, ray.direction, 0f, maxDistance, layerMask, queryTriggerInteraction, null, all, out _);
-            return all.ToArray();
+            return SphereCastAll(ray, 0f, maxDistance, layerMask, queryTriggerInteraction);
         }
 
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
