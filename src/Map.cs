@@ -40,7 +40,7 @@ public class Map : MonoBehaviour
         writer.Write(enemySpawners.Length);
         for (int i = 0; i < enemySpawners.Length; i++)
         {
-            bool exist = enemySpawners[i] == null;
+            bool exist = spawnedEnemies[i] != null;
             writer.Write(exist);
             if (exist)
             {

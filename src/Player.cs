@@ -407,10 +407,11 @@ public class Player : MonoBehaviour, IHittable
     {
       viewmodelAnim.SetInteger("WeaponId", -1);
 
-      // The left arm hides after a 0.3 s delay, letting the unequip animation play out.
+      // The left arm hides after a 0.3 s delay, letting the unequip animation play out, unless a
+      // weapon that uses it was taken meanwhile.
       this.InvokeDelegate("hideLeftHand", 0.3f, (sender, e) =>
       {
-        leftArmVisible = false;
+        leftArmVisible = weapon != null && weapon.useLeftHand;
       });
     }
   }

@@ -74,6 +74,7 @@ public class Room : MonoBehaviour
 		if (!rooms.Contains(this))
 		{
 			rooms.Add(this);
+			byName.Add(name, this);
 		}
 
 		gameObject.tag = "Room";
@@ -144,6 +145,8 @@ public class Room : MonoBehaviour
 	
 	public void LateUpdate()
 	{
+		if (!Application.isPlaying)
+			return;
 		visibilityChanged = false;
 		Room playerRoom = Main.player.room;
 		if (playerRoom != null)
@@ -243,7 +246,7 @@ public class Room : MonoBehaviour
 		for (int i = 0; i < room.connections.Count; i++)
 		{
 			Room connectedRoom = room.connections[i].room;
-			if (connectedRoom != prevRoom && !currentPath.Any(c => c.room == connectedRoom))
+			if (connectedRoom != prevRoom && connectedRoom != this && !currentPath.Any(c => c.room == connectedRoom))
 			{
 				// Copied so sibling branches don't share and extend one list.
 				List<RoomConnection> newPath = new List<RoomConnection>();

@@ -103,9 +103,11 @@ public class Skeleton
         for (int i = 0; i < bones.Length; i++)
         {
             Bone bone = bones[i];
-            size += bone.name.Size() + 16;
+            size += bone.name.Size() + 20;
             if (bone.triangleIds != null)
                 size += 4 * bone.triangleIds.Length;
+            if (bone.verticeIds != null)
+                size += 4 * bone.verticeIds.Length;
         }
 
         writer.Write(size);

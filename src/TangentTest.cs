@@ -54,8 +54,9 @@ public class TangentTest : MonoBehaviour
 	        float t1 = w2.y - w1.y;
 	        float t2 = w3.y - w1.y;
 
-	        // A triangle whose UVs have zero area makes this factor infinite.
-	        float way = 1f / (s1 * t2 - s2 * t1);
+	        // A triangle whose UVs have zero area adds no direction.
+	        float way = s1 * t2 - s2 * t1;
+	        way = way == 0f ? 0f : 1f / way;
 	        Vector3 sdir = new Vector3((t2 * x1 - t1 * x2) * way, (t2 * y1 - t1 * y2) * way, (t2 * z1 - t1 * z2) * way);
 	        Vector3 tdir = new Vector3((s1 * x2 - s2 * x1) * way, (s1 * y2 - s2 * y1) * way, (s1 * z2 - s2 * z1) * way);
 

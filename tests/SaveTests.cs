@@ -93,6 +93,21 @@ public class SaveTests
     Assert.All(game.FindAll<Bullet>(), b => Assert.Equal(1.5f, b.damage));
   }
 
+  [Fact]
+  public void LevelThatSpawnsNoEnemiesSavesAndLoadsWithNone()
+  {
+    var game = new Game();
+    // As the spawner wakes in a level set to spawn no enemies.
+    Main.instance.spawnEnemies = false;
+    game.Find<EnemySpawner>().Init();
+    game.Play("1");
+    Main.instance.SaveGame(0);
+    game.player.Die();
+    game.Play("R", "1");
+    Assert.Null(game.Find<Robot>());
+    Assert.NotNull(game.Find<EnemySpawner>());
+  }
+
   static Vector3[] Ragdoll(Game game) { return game.Find<Robot>().skeleton.bones.Where(b => b.rigidbody != null).Select(b => b.rigidbody.position).ToArray(); }
 
   [Fact]
