@@ -140,7 +140,7 @@ public class Robot : Mob
                 float wantedRot = transform.GetLookEulerRotation(predictedPos).y;
 
                 // subtracts the body orientation from the desired rotation
-                float num2 = Mathf.DeltaAngle(transform.eulerAngles.y, wantedRot);
+                float turnAngle = Mathf.DeltaAngle(transform.eulerAngles.y, wantedRot);
                 
                 // checks visibility (mainly used to hide robots that stand behind obstacles)
                 bool seesPlayer = false;
@@ -248,11 +248,11 @@ public class Robot : Mob
                         }
                         // Turns the body only when the target is more than 60 degrees to the side;
                         // smaller angles are left to the head and hand IK.
-                        if (num2 > 60.0f || num2 < -60.0f)
+                        if (turnAngle > 60.0f || turnAngle < -60.0f)
                         {
-                            Vector3 eulerAngles2 = transform.eulerAngles;
-                            eulerAngles2.y = Mathf.LerpAngle(eulerAngles2.y, wantedRot, Time.deltaTime * 10f);
-                            transform.eulerAngles = eulerAngles2;
+                            Vector3 eulerAngles = transform.eulerAngles;
+                            eulerAngles.y = Mathf.LerpAngle(eulerAngles.y, wantedRot, Time.deltaTime * 10f);
+                            transform.eulerAngles = eulerAngles;
                         }
                     }
                     else
@@ -267,27 +267,27 @@ public class Robot : Mob
                                 // The hit check runs 0.4 s after the punch trigger, for 0.25 s;
                                 // the first hit cancels the delegate so one punch damages only
                                 // once.
-                                global::Extensions.InvokeDelegate(this, "robotPunch", 0.400000006f, 0.25f, delegate
+                                Extensions.InvokeDelegate(this, "robotPunch", 0.4f, 0.25f, delegate
                                 {
                                     headPos = this.skeleton.bonesByName["Head"].transform.position;
-                                    ray = new global::UnityEngine.Ray(headPos, this.player.position + this.playerPosOffset - headPos);
-                                    float num3 = 2.5f;
+                                    ray = new Ray(headPos, this.player.position + this.playerPosOffset - headPos);
+                                    float reach = 2.5f;
                                     // Reach is 2.5 m from the head, and the ray ignores this
                                     // robot's own object.
-                                    if (global::Main.DamageRaycast(ray, out hit, num3, base.gameObject, new string[]
+                                    if (Main.DamageRaycast(ray, out hit, reach, base.gameObject, new string[]
 									{
 										"Default",
 										"Static",
 										"Player"
-									}, null, global::DamageType.Kick, 2f, 3500f, true))
+									}, null, DamageType.Kick, 2f, 3500f, true))
                                     {
-                                        global::Main.EmitParticles("Sparks", hit.point - ray.direction * 0.005f, 1);
-                                        global::Main.PlaySound("MetalImpact" + global::UnityEngine.Random.Range(1, 5), hit.point, 1f, 30f, false, null, 1f, 0.6f, 0f, false, 0);
-                                        global::Extensions.CancelCurrentDelegate(this);
+                                        Main.EmitParticles("Sparks", hit.point - ray.direction * 0.005f, 1);
+                                        Main.PlaySound("MetalImpact" + UnityEngine.Random.Range(1, 5), hit.point, 1f, 30f, false, null, 1f, 0.6f, 0f, false, 0);
+                                        Extensions.CancelCurrentDelegate(this);
                                     }
                                     else
                                     {
-                                        global::UnityEngine.Debug.DrawLine(ray.origin, ray.origin + ray.direction * num3, global::UnityEngine.Color.red, 0.01f);
+                                        Debug.DrawLine(ray.origin, ray.origin + ray.direction * reach, Color.red, 0.01f);
                                     }
                                 });
                             }
@@ -298,11 +298,11 @@ public class Robot : Mob
                                 this.navAgent.Stop();
                                 if (this.canMove)
                                 {
-                                    if (num2 > 60.0f || num2 < -60.0f)
+                                    if (turnAngle > 60.0f || turnAngle < -60.0f)
                                     {
-                                        Vector3 eulerAngles3 = this.transform.eulerAngles;
-                                        eulerAngles3.y = Mathf.LerpAngle(eulerAngles3.y, wantedRot, Time.deltaTime * 10f);
-                                        this.transform.eulerAngles = eulerAngles3;
+                                        Vector3 eulerAngles = this.transform.eulerAngles;
+                                        eulerAngles.y = Mathf.LerpAngle(eulerAngles.y, wantedRot, Time.deltaTime * 10f);
+                                        this.transform.eulerAngles = eulerAngles;
                                     }
                                 }
                             }
@@ -314,11 +314,11 @@ public class Robot : Mob
                                 // a punch.
                                 if (this.fireCooldown > 0.0f && this.canMove)
                                 {
-                                    if (num2 > 60.0f || num2 < -60.0f)
+                                    if (turnAngle > 60.0f || turnAngle < -60.0f)
                                     {
-                                        Vector3 eulerAngles4 = this.transform.eulerAngles;
-                                        eulerAngles4.y = Mathf.LerpAngle(eulerAngles4.y, wantedRot, Time.deltaTime * 10f);
-                                        this.transform.eulerAngles = eulerAngles4;
+                                        Vector3 eulerAngles = this.transform.eulerAngles;
+                                        eulerAngles.y = Mathf.LerpAngle(eulerAngles.y, wantedRot, Time.deltaTime * 10f);
+                                        this.transform.eulerAngles = eulerAngles;
                                     }
                                 }
                             }
@@ -352,7 +352,7 @@ public class Robot : Mob
                 weapon.fireOffset = new Vector3(0.0f, 0.0f, 1.0f);
 
                 // animType drives the animator; -1 means unarmed.
-                anim.SetInteger("WeaponType", (int)weapon.animType);
+                anim.SetInteger("WeaponType", weapon.animType);
             }
             else
             {
@@ -360,24 +360,24 @@ public class Robot : Mob
             }
 
             // debug ragdoll (US spelling because this was reused from my other game)
-            if (global::UnityEngine.Input.GetKeyDown(global::UnityEngine.KeyCode.M))
+            if (Input.GetKeyDown(KeyCode.M))
             {
                 this.SetRagdoll(true);
             }
 
             // speaking
-            this.speakDelay -= global::UnityEngine.Time.deltaTime;
+            this.speakDelay -= Time.deltaTime;
             if (this.speakDelay <= 0f)
             {
                 // doesnt block global speaking
-                if (global::Robot.globalSpeakDelay <= 0f)
+                if (Robot.globalSpeakDelay <= 0f)
                 {
                     // plays random speaking sound
-                    Transform transform2 = this.skeleton.bonesByName["Head"].transform;
-                    global::Main.PlaySound("RobotSpeaking" + global::UnityEngine.Random.Range(1, 5), transform2.position, 1f, 64f, false, transform2, 1f, 0.6f, 0f, false, 0);
-                    global::Robot.globalSpeakDelay = 4f;
+                    Transform head = this.skeleton.bonesByName["Head"].transform;
+                    Main.PlaySound("RobotSpeaking" + UnityEngine.Random.Range(1, 5), head.position, 1f, 64f, false, head, 1f, 0.6f, 0f, false, 0);
+                    Robot.globalSpeakDelay = 4f;
                 }
-                this.speakDelay = global::UnityEngine.Random.Range(5f, 20f);
+                this.speakDelay = UnityEngine.Random.Range(5f, 20f);
             }
         }
 
@@ -416,7 +416,7 @@ public class Robot : Mob
         if (weapon != null)
         {
             // Done each frame, after animation, in the same way SetWeapon places it.
-            weapon.transform.localPosition = Robot.weaponOffsets[(int)weapon.weaponId];
+            weapon.transform.localPosition = Robot.weaponOffsets[weapon.weaponId];
         }
 
         // hides the robot if the room isnt visible
@@ -513,7 +513,7 @@ public class Robot : Mob
         writer.Write(writeWeapon);
         if (writeWeapon)
         {
-            writer.Write((int)weapon.weaponId);
+            writer.Write(weapon.weaponId);
             weapon.Save(writer);
         }
     }
@@ -735,7 +735,7 @@ public class Robot : Mob
             this.weapon.transform.localEulerAngles = new Vector3(270.0f, 0.0f, 90.0f);
 
             // #GameJam
-            this.weapon.transform.localPosition = Robot.weaponOffsets[(int)this.weapon.weaponId];
+            this.weapon.transform.localPosition = Robot.weaponOffsets[this.weapon.weaponId];
             // Keeps the robot's own bullets from hitting itself or its skinned collider.
             this.weapon.bulletIgnoredObjects = new GameObject[]
             {
