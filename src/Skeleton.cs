@@ -40,7 +40,7 @@ public class Skeleton
             bone.transform = armature.Find(path);
         }
 
-        List<Bone> temp = new List<Bone>();
+        List<Bone> orderedBones = new List<Bone>();
         for (int i = 0; i < boneOrder.Length; i++)
         {
             for (int j = 0; j < bones.Length; j++)
@@ -49,12 +49,11 @@ public class Skeleton
                 if (boneOrder[i] == bones[j].transform)
                 {
                     bones[j].id = i;
-                    temp.Add(bones[j]);
+                    orderedBones.Add(bones[j]);
                 }
             }
         }
-        bones = null;
-        bones = temp.ToArray();
+        bones = orderedBones.ToArray();
     }
 
     public void LoadMeshes(string filePath)
@@ -72,8 +71,7 @@ public class Skeleton
                     SkinnedMeshRenderer render = child.GetComponent<SkinnedMeshRenderer>();
                     if(render != null)
                     {
-                        Mesh newMesh = render.sharedMesh;
-                        bone.mesh = newMesh;
+                        bone.mesh = render.sharedMesh;
                     }
                 }
             }
@@ -91,8 +89,8 @@ public class Skeleton
         FileStream stream = new FileStream(path, FileMode.Create);
         BinaryWriter writer = new BinaryWriter(stream);
 
-        int version = 1;
-        writer.Write(version);
+        int sectionCount = 1;
+        writer.Write(sectionCount);
         writer.Write(0);
         writer.Write(0);
 
@@ -150,16 +148,15 @@ public class Skeleton
         MemoryStream mem = new MemoryStream(asset.bytes);
         BinaryReader reader = new BinaryReader(mem);
 
-        int version = reader.ReadInt32();
+        int sectionCount = reader.ReadInt32();
         //Unused entries.
         reader.ReadInt32();
         reader.ReadInt32();
 
         Skeleton skeleton = null;
 
-        // The first header int is read as the number of sections that follow. Sections with an
-        // unknown magic are skipped by their stored size.
-        for (int e = 0; e < version; e++)
+        // Sections with an unknown magic are skipped by their stored size.
+        for (int e = 0; e < sectionCount; e++)
         {
             string magic = reader.ReadString();
             long size = reader.ReadInt64();
@@ -177,18 +174,18 @@ public class Skeleton
                     associatedFallback[i] = reader.ReadInt32();
                     associatedParent[i] = reader.ReadInt32();
 
-                    int num = reader.ReadInt32();
-                    if (num > 0)
+                    int count = reader.ReadInt32();
+                    if (count > 0)
                     {
-                        bone.triangleIds = new int[num];
-                        for (int j = 0; j < num; j++)
+                        bone.triangleIds = new int[count];
+                        for (int j = 0; j < count; j++)
                             bone.triangleIds[j] = reader.ReadInt32();
                     }
-                    num = reader.ReadInt32();
-                    if (num > 0)
+                    count = reader.ReadInt32();
+                    if (count > 0)
                     {
-                        bone.verticeIds = new int[num];
-                        for (int j = 0; j < num; j++)
+                        bone.verticeIds = new int[count];
+                        for (int j = 0; j < count; j++)
                             bone.verticeIds[j] = reader.ReadInt32();
                     }
                     skeleton.bones[i] = bone;
@@ -224,16 +221,16 @@ public class Skeleton
         Skeleton newSk = new Skeleton(name);
         newSk.bonesByName = new Dictionary<string, Bone>();
         newSk.bones = new Bone[bones.Length];
-        int[] al = new int[bones.Length];
-        int[] fal = new int[bones.Length];
+        int[] parentIds = new int[bones.Length];
+        int[] fallbackIds = new int[bones.Length];
         for (int i = 0; i < bones.Length; i++)
         {
             newSk.bones[i] = new Bone(newSk, bones[i].name, i);
             newSk.bones[i].mesh = bones[i].mesh;
             newSk.bones[i].verticeIds = bones[i].verticeIds;
             newSk.bones[i].triangleIds = bones[i].triangleIds;
-            al[i] = bones[i].parent != null ? bones[i].parent.id : -1;
-            fal[i] = bones[i].fallback != bones[i] ? bones[i].fallback.id : -1;
+            parentIds[i] = bones[i].parent != null ? bones[i].parent.id : -1;
+            fallbackIds[i] = bones[i].fallback != bones[i] ? bones[i].fallback.id : -1;
             // Duplicate bone names make Add throw.
             newSk.bonesByName.Add(newSk.bones[i].name, newSk.bones[i]);
 
@@ -242,9 +239,9 @@ public class Skeleton
         for (int i = 0; i < bones.Length; i++)
         {
             //Source fallback
-            newSk.bones[i].fallback = fal[i] != -1 ? newSk.bones[fal[i]] : newSk.bones[i];
+            newSk.bones[i].fallback = fallbackIds[i] != -1 ? newSk.bones[fallbackIds[i]] : newSk.bones[i];
             //Source parent
-            newSk.bones[i].parent = al[i] != -1 ? newSk.bones[al[i]] : null;
+            newSk.bones[i].parent = parentIds[i] != -1 ? newSk.bones[parentIds[i]] : null;
         }
 
         return newSk;
