@@ -84,7 +84,7 @@ public class Droid : Mob, IHittable
           else if (fireNum == 2)
             pos += gun.forward * 0.11f;
           var rot = gun.rotation * Quaternion.Euler(0, 270, 0);
-          var bullet = (Main.Instantiate(Main.instance.bulletPrefab, pos, rot) as GameObject).GetComponent<Bullet>();
+          var bullet = Main.Instantiate(Main.instance.bulletPrefab, pos, rot).GetComponent<Bullet>();
           // Bullets ignore both the droid and its skinned collider.
           bullet.ignoredObjects = new GameObject[] {gameObject, skinnedCollider.gameObject};
           bullet.owner = gameObject;

@@ -49,10 +49,10 @@ public class EnemySpawner : MonoBehaviour
 
   public Mob DoSpawn()
   {
-    var newEnemy = (Main.Instantiate(enemy, transform.position, transform.rotation) as Mob).GetComponent<MonoBehaviour>();
+    var newEnemy = Main.Instantiate(enemy, transform.position, transform.rotation);
     var map = Map.GetMap();
-    map.spawnedEnemies[id] = newEnemy as Mob;
-    (newEnemy as Mob).id = id;
+    map.spawnedEnemies[id] = newEnemy;
+    newEnemy.id = id;
 
     // A negative weapon id means no weapon. No weapon is assigned while Main.isLoading.
     if (weapon >= 0 && newEnemy is Robot)
@@ -66,7 +66,7 @@ public class EnemySpawner : MonoBehaviour
 
     Destroy(gameObject);
 
-    return (Mob)newEnemy;
+    return newEnemy;
   }
 
   public void OnDrawGizmos()

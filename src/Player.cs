@@ -272,8 +272,7 @@ public class Player : MonoBehaviour, IHittable
           {
             float punchRange = 3f;
             ray = new Ray(cam.transform.position, cam.transform.forward);
-            // dodgeDelayMax (0.2) is passed here as the sphere radius.
-            if(Main.DamageSpherecast(ray, out hit, punchRange, dodgeDelayMax, this.gameObject, new [] {"Default", "Static", "EnemyMesh", "Barrel"}, null, DamageType.Bullet, 3f, 6000f))
+            if(Main.DamageSpherecast(ray, out hit, punchRange, 0.2f, this.gameObject, new [] {"Default", "Static", "EnemyMesh", "Barrel"}, null, DamageType.Bullet, 3f, 6000f))
             {
               // do kick impact stuff
               if(hit.collider.gameObject.layer == LayerMask.NameToLayer("Gibs"))
@@ -385,7 +384,7 @@ public class Player : MonoBehaviour, IHittable
     {
       bool dontSpawnEntities = Main.dontSpawnEntities;
       Main.dontSpawnEntities = false;
-      weapon = noInstantiation ? w : (GameObject.Instantiate(w.gameObject) as GameObject).GetComponent<Weapon>();
+      weapon = noInstantiation ? w : GameObject.Instantiate(w.gameObject).GetComponent<Weapon>();
       Main.dontSpawnEntities = dontSpawnEntities;
       
       weapon.transform.parent = viewmodel.transform.Find("ViewmodelArmature/RightUpperArm/RightLowerArm/RightHand/RightItem");
@@ -675,7 +674,7 @@ public class Player : MonoBehaviour, IHittable
       {
         slideTime = 0f;
         isSliding = false;
-        slideDelay = 0.5f;
+        slideDelay = slideDelayMax;
         charControl.height = 2f;
         charControl.center = new Vector3(0, 1, 0);
         charControl.stepOffset = 0.6f;

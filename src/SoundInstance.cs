@@ -26,7 +26,7 @@ public class SoundInstance : MonoBehaviour
 			float pitch = (timescalePower == 1f) ? Time.timeScale : ((timescalePower == 0f) ? 1f : Mathf.Lerp(1f, Time.timeScale, timescalePower));
 			audioSource.pitch = initialPitch * pitch;
 			// Checked only while unpaused, since a paused source reports not playing.
-			if (!GetComponent<AudioSource>().isPlaying)
+			if (!audioSource.isPlaying)
 			{
 				Destroy(gameObject);
 			}
