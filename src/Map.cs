@@ -59,8 +59,8 @@ public class Map : MonoBehaviour
         {
             doors[i].Load(reader);
         }
-        int c = reader.ReadInt32();
-        for (int i = 0; i < c; i++)
+        int count = reader.ReadInt32();
+        for (int i = 0; i < count; i++)
         {
             bool exists = reader.ReadBoolean();
             if (exists)

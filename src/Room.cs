@@ -153,7 +153,7 @@ public class Room : MonoBehaviour
 		{
 			// Visible when the player is in this room, or when every door on at least one chain is
 			// even slightly open.
-			bool condition = true;
+			bool visible = true;
 			if (playerRoom != this)
 			{
 				if (paths.ContainsKey(playerRoom))
@@ -169,18 +169,18 @@ public class Room : MonoBehaviour
 								isOpen = false;
 							}
 						}
-						condition = isOpen;
-						if (condition == true)
+						visible = isOpen;
+						if (visible == true)
 							break;
 					}
 				}
 				else
 				{
 					// A room with no chain to the player's room stays hidden.
-					condition = false;
+					visible = false;
 				}
 			}
-			if (condition == true)
+			if (visible == true)
 			{
 				if (!isVisible)
 				{

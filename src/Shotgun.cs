@@ -15,7 +15,7 @@ public class Shotgun: Weapon {
 		ammo = 24;
 		useLeftHand = true;
 		throwSpeed = 10;
-		weaponId = 2;
+		weaponId = (int)WeaponId.Shotgun;
 	}
 
 	public override void OnSelect() {

@@ -55,10 +55,10 @@ public class TangentTest : MonoBehaviour
 	        float t2 = w3.y - w1.y;
 
 	        // A triangle whose UVs have zero area adds no direction.
-	        float way = s1 * t2 - s2 * t1;
-	        way = way == 0f ? 0f : 1f / way;
-	        Vector3 sdir = new Vector3((t2 * x1 - t1 * x2) * way, (t2 * y1 - t1 * y2) * way, (t2 * z1 - t1 * z2) * way);
-	        Vector3 tdir = new Vector3((s1 * x2 - s2 * x1) * way, (s1 * y2 - s2 * y1) * way, (s1 * z2 - s2 * z1) * way);
+	        float r = s1 * t2 - s2 * t1;
+	        r = r == 0f ? 0f : 1f / r;
+	        Vector3 sdir = new Vector3((t2 * x1 - t1 * x2) * r, (t2 * y1 - t1 * y2) * r, (t2 * z1 - t1 * z2) * r);
+	        Vector3 tdir = new Vector3((s1 * x2 - s2 * x1) * r, (s1 * y2 - s2 * y1) * r, (s1 * z2 - s2 * z1) * r);
 
 	        tan1[i1] += sdir;
 	        tan1[i2] += sdir;
