@@ -195,7 +195,6 @@ public class Player : MonoBehaviour, IHittable
         viewmodelAnim.SetTrigger("MeleeKick");
         canMove = false;
         isBusy = true;
-        float kickLength = 1.45f;
         rightLegVisible = true;
         
         // set up coroutines
